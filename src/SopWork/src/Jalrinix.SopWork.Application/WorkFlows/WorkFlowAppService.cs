@@ -1,0 +1,163 @@
+using Jalrinix.SopWork.WorkFlows.Dtos;
+using Microsoft.AspNetCore.Authorization;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Caching.Distributed;
+using Jalrinix.SopWork.EntityExtensions;
+using Volo.Abp;
+using Volo.Abp.Application.Dtos;
+using Volo.Abp.Application.Services;
+using Volo.Abp.Data;
+using Volo.Abp.Domain.Repositories;
+using Volo.Abp.Json;
+using Volo.Abp.Linq;
+using Volo.Abp.Threading;
+
+namespace Jalrinix.SopWork.WorkFlows
+{
+    /// <summary>
+    /// 工作流程应用层服务实现
+    /// </summary>
+    [RemoteService(false)]
+    [Authorize]
+    public partial class WorkFlowAppService : CrudAppService<
+        WorkFlow,
+        WorkFlowDto,
+        Guid,
+        GetWorkFlowDto,
+        CreateUpdateWorkFlowDto,CreateUpdateWorkFlowDto>, IWorkFlowAppService
+    {
+        /// <summary>
+        /// 创建工作流程（包含工艺路线、作业以及检测项）。也可根据需要扩展入参
+        /// </summary>
+        /// <param name="input">工艺路线对象。包含作业和检测项。也可根据需要扩展</param>
+        /// <returns></returns>
+        public async Task<WorkFlowDto> CreateAsync(CreateWorkFlowDto input)
+        {
+            // 将DTO映射到实体
+            var newWorkFlow = ObjectMapper.Map<CreateWorkFlowDto, WorkFlow>(input);
+
+            // 设置ID和其他必要的属性
+            SetIdForGuids(newWorkFlow);
+            TryToSetTenantId(newWorkFlow);
+
+            // 建立容器接收新建的下级对象
+            var newWorkFlowPoints = new List<WorkFlowPoint>();
+            var newWorks = new List<Works.Work>();
+            var newWorkItems = new List<Works.WorkItem>();
+            var newWorkItemWarns = new List<Works.WorkItemWarn>();
+
+            // 处理下级对象
+            foreach (var createWorkFlowPointDto in input.WorkFlowPoints)
+            {
+                var workFlowPoint = new WorkFlowPoint(GuidGenerator.Create(), 
+                    CurrentTenant.Id, 
+                    newWorkFlow.Id, 
+                    createWorkFlowPointDto.PointId,
+                    createWorkFlowPointDto.PointCode,
+                    createWorkFlowPointDto.PointName,
+                    createWorkFlowPointDto.Remark,
+                    createWorkFlowPointDto.SortNum);
+                newWorkFlowPoints.Add(workFlowPoint);
+
+                foreach (var createWorkDto in createWorkFlowPointDto.Works)
+                {
+                    var newWork = new Works.Work(
+                        GuidGenerator.Create(), 
+                        CurrentTenant.Id, 
+                        newWorkFlow.Id, 
+                        workFlowPoint.Id,
+                        createWorkDto.WorkCode,
+                        createWorkDto.WorkName,
+                        createWorkDto.Description,
+                        createWorkDto.SortNum,
+                        createWorkDto.Remark);
+                    foreach (var pair in createWorkDto.ExtraProperties)
+                    {
+                        newWork.SetProperty(pair.Key, pair.Value);
+                    }
+                    newWork.SetStatus(createWorkDto.StatusGroupId);
+                    newWork.SetModel(createWorkDto.ModelType, createWorkDto.ModelId);
+                    newWork.SetObject(createWorkDto.ObjectId, createWorkDto.ObjectName);
+                    newWork.SetObjectInstance(createWorkDto.ObjectInstanceId, createWorkDto.ObjectInstanceCode, createWorkDto.ObjectInstanceName);
+                    newWorks.Add(newWork);
+
+                    foreach (var createWrokItemDto in createWorkDto.WrokItems)
+                    {
+                        var newWrokItem = new Works.WorkItem(GuidGenerator.Create())
+                        {
+                            TenantId = CurrentTenant.Id,
+                            WorkId = newWork.Id,
+                            ItemId = createWrokItemDto.ItemId
+                        };
+                        newWrokItem.Update(createWrokItemDto);
+                        newWorkItems.Add(newWrokItem);
+
+                        foreach (var createWorkItemWarnDto in createWrokItemDto.WorkItemWarns)
+                        {
+                            var newWorkItemWarn = new Works.WorkItemWarn(
+                                GuidGenerator.Create(),
+                                CurrentTenant.Id,
+                                newWrokItem.Id,
+                                createWorkItemWarnDto.WarnName,
+                                createWorkItemWarnDto.WarnLevel,
+                                createWorkItemWarnDto.Expression,
+                                createWorkItemWarnDto.HaveAction,
+                                createWorkItemWarnDto.ExecAction,
+                                createWorkItemWarnDto.Phone,
+                                createWorkItemWarnDto.Content,
+                                createWorkItemWarnDto.SortNum,
+                                createWorkItemWarnDto.Remark
+                                );
+                            newWorkItemWarns.Add(newWorkItemWarn);
+                        }
+                    }
+                }
+            }
+
+            newWorkFlow.CurrentVersion = "v.1";
+            // 插入工作流程
+            await _workFlowRepository.InsertAsync(newWorkFlow);
+            // 批量插入下级对象
+            await _workFlowPointRepository.InsertManyAsync(newWorkFlowPoints);
+            await _workRepository.InsertManyAsync(newWorks);
+            await _workItemRepository.InsertManyAsync(newWorkItems);
+            await _workItemWarnRepository.InsertManyAsync(newWorkItemWarns);
+            await CurrentUnitOfWork.SaveChangesAsync();
+
+            var savedWorkFlow = await Repository.GetAsync(newWorkFlow.Id);
+            var result = await MapToGetListOutputDtoAsync(savedWorkFlow);
+
+            // 如果需要发布工艺路线快照
+            if (input.IsPublishSnapshot)
+            {
+                result = await PublishSnapshotAsync(result);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// 通过ID获取工作流程
+        /// </summary>
+        /// <param name="id"></param>
+        /// <returns></returns>
+        public async Task<WorkFlowDto> GetAsync(Guid id)
+        {
+            var result =  await MapToGetListOutputDtoAsync(await _workFlowRepository.GetAsync(id)); 
+            result = await AutoSortNumAsync(result);
+            return result;
+        }
+
+        /// <summary>
+        /// 更新工作流程（包含工艺路线、作业以及检测项）。也可根据需要扩展入参
+        /// </summary>
+        /// <param name="input">工艺路线对象。包含作业和检测项。也可根据需要扩展</param>
+        /// <returns></returns>
+        public async Task<WorkFlow> EditAsync(CreateUpdateWorkFlowDto input)
+        {
+            return await UpdateWorkFlowAsync(input);
+        }
+    }
+}

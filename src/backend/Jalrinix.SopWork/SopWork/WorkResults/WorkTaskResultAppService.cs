@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Volo.Abp;
+using Jalrinix.SopWork.WorkTasks;
+using Jalrinix.SopWork.WorkResults.Dtos;
+using Microsoft.AspNetCore.Authorization;
+using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Repositories;
+using Volo.Abp.Auditing;
+using Volo.Abp.Data;
+using Volo.Abp.Timing;
+using Volo.Abp.Uow;
+using AutoMapper.Internal.Mappers;
+using JetBrains.Annotations;
+using Volo.Abp.Caching;
+using Microsoft.Extensions.Caching.Distributed;
+using Jalrinix.AbpFlowable.ProcessInstances;
+using Jalrinix.AbpFlowable.ProcessInstances.Dtos;
+
+namespace Jalrinix.SopWork.WorkResults;
+
+/// <summary>
+/// 任务结果业务类
+/// </summary>
+public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, WorkTaskResultDto, Guid, GetWorkTaskResultDto, CreateUpdateWorkTaskResultDto, CreateUpdateWorkTaskResultDto>, IWorkTaskResultAppService
+{
+    /// <summary>
+    /// 获取当前用户，我执行、我参与、我审核的结果数据权限
+    /// </summary>
+    /// <returns></returns>
+    private async Task<(Guid? executorId, Guid? auditor, List<Guid> ids, List<WorkResultStatus> satsuses)> GetMeWorkDataPolicyAsync(GetWorkTaskResultDto input)
+    {
+        List<Guid>? ids = null;
+        Guid? executorId = input.ExecUserId;
+        Guid? auditor = null;
+        var statues = input.Statuses;
+        if (input.Status != null) statues.Add(input.Status.Value);
+        if (!input.FlowableBusinessType.IsNullOrWhiteSpace() && input.Auditor != null)
+        {
+            statues.Clear();
+            ids = await _processInstanceAppService.GetAuditingBusinessIdListAsync(new Jalrinix.AbpFlowable.ProcessInstances.Dtos.GetAuditingProcessInstanceListDto
+            {
+                BusinessType = input.FlowableBusinessType,
+                UserId = input.Auditor.Value,
+            }).ConfigureAwait(false);
+            // 如果当前用户是审核人，则获取当前业务类型下等待审核的业务id
+            //权限控制审核
+            statues.Add(WorkResultStatus.WaitReview);
+        }
+        if (input.IsReceive != null && input.IsReceive.Value)
+        {
+            statues.Clear();
+            ids = null;
+            executorId = CurrentUser.Id;
+            statues.Add(WorkResultStatus.Excuting);
+            statues.Add(WorkResultStatus.WaitSubmit);
+        }
+        if (input.IsReceive != null && input.IsReceive.Value == false)
+        {
+            statues.Clear();
+            ids = null;
+            auditor = CurrentUser.Id;
+            statues.Add(WorkResultStatus.Excuting);
+            statues.Add(WorkResultStatus.WaitSubmit);
+        }
+        statues = statues.Distinct().ToList();
+        return (executorId, auditor, ids, statues);
+    }
+
+    /// <summary>
+    /// 任务协同
+    /// </summary> 
+    public virtual async Task CooperateAsync(CooperateInput input)
+    {
+        var workTaskResult = await _workTaskResultRepository.GetAsync(input.WorkTaskResultId);
+        if (workTaskResult.Status > WorkResultStatus.NotStart)
+        {
+            throw new UserFriendlyException("该任务已经开始，无法协同！");
+        }
+        //判断指派给的执行人是否存在
+        if (input.ExecutorId != null)
+        {
+            var isExist = workTaskResult.Executors.Any(W => W.ExecutorId == input.ExecutorId);
+            if (!isExist)
+            {
+                throw new UserFriendlyException("执行人不存在，无法协助");
+            }
+        }
+
+        var item = workTaskResult.TeamWorkers.FirstOrDefault(w => w.TeamWorkerId == input.TeamWorkerId);
+        if (item == null)
+        {
+            item = new WorkTeamWorker(GuidGenerator.Create(), CurrentTenant.Id, workTaskResult.WorkTaskId, workTaskResult.Id, input.TeamWorkerId, input.TeamWorkerName, input.ExecutorId,
+                 input.ExecutorName, null);
+            await _workTeamWorkerRepository.InsertAsync(item, autoSave: true);
+        }
+    }
+
+    /// <summary>
+    /// 添加
+    /// </summary>
+    /// <param name="input"></param>
+    /// <returns></returns>
+    public override async Task<WorkTaskResultDto> CreateAsync(CreateUpdateWorkTaskResultDto input)
+    {
+        await base.CheckCreatePolicyAsync();
+        var entity = await MapToEntityAsync(input);
+        TryToSetTenantId(entity);
+        await Repository.InsertAsync(entity, autoSave: true);
+        return await MapToGetOutputDtoAsync(entity);
+    }
+
+    public override async Task<WorkTaskResultDto> GetAsync(Guid id)
+    {
+        var res = await GetEntityByIdAsync(id);
+        return await MapToGetOutputDtoAsync(res);
+    }
+
+    public virtual async Task DeleteAsync(Guid id)
+    {
+        await DeleteWorkTaskResultAsync(id);
+    }
+}

@@ -1,0 +1,342 @@
+using Jalrinix.ProductStructureManagement.RootTasks;
+using Jalrinix.SopWork.WorkResults.Dtos;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using AutoMapper.Extensions.ExpressionMapping;
+using Jalrinix.AbpExtensions.Core;
+using Jalrinix.AlertConfig;
+using Jalrinix.AlertConfig.AlertReceivers;
+using Jalrinix.AlertConfig.Dtos;
+using Jalrinix.Basals;
+using Jalrinix.Basals.Persons;
+using Jalrinix.Calibrations;
+using Jalrinix.Calibrations.Dtos;
+using Jalrinix.SopWork.AbpFlowable.ProcessApprovalRequest;
+using Jalrinix.SopWork.Domain;
+using Jalrinix.SopWork.ProcessApprovalRequest;
+using Jalrinix.SopWork.WorkTaskRecords;
+using Jalrinix.SopWork.WorkTasks;
+using Jalrinix.Utility;
+using Jalrinix.Utility.DbColumnNameLib;
+using Jalrinix.Utility.JsonNet;
+using Jalrinix.Utility.Models;
+using JetBrains.Annotations;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.Extensions.Caching.Distributed;
+using Microsoft.Extensions.Logging;
+using Volo.Abp;
+using Volo.Abp.Application.Services;
+using Volo.Abp.Application.Dtos;
+using Volo.Abp.DistributedLocking;
+using Volo.Abp.Json;
+using Volo.Abp.ObjectExtending;
+using Volo.Abp.ObjectMapping;
+using DataPipeline.Application.Contracts.Common.Dtos;
+using Jalrinix.AbpFlowable;
+using Jalrinix.AbpFlowable.Dtos;
+using Jalrinix.AsSets.Dtos;
+using Jalrinix.Basals.Dtos;
+using Jalrinix.ProductStructureManagement.Dtos;
+using Jalrinix.SopWork.Domain.Shared.WorkResultExtendProperties;
+using Jalrinix.SopWork.WorkResults.Specifications;
+using Jalrinix.SopWork.WorkTaskHistories.Specifications;
+using Jalrinix.SopWork.WorkTaskRecords.Specifications;
+using Jalrinix.SopWork.WorkTasks.Specifications;
+using Jalrinix.StringsWithNumbersSeparated;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging.Abstractions;
+using Volo.Abp.Domain.Repositories;
+
+namespace Jalrinix.SopWork.WorkResults
+{
+    public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult,
+        WorkTaskResultDto,
+        Guid,
+        GetWorkTaskResultDto,
+        CreateUpdateWorkTaskResultDto>, IWorkTaskResultAppService
+    {
+
+
+        /// <summary>
+        /// 修改任务结果。
+        /// </summary>
+        /// <param name="id">任务结果的唯一标识。</param>
+        /// <param name="input">包含要更新的任务结果信息的DTO对象。</param>
+        /// <returns>返回修改后的任务结果DTO对象。</returns>
+        public async Task<WorkTaskResultDto> UpdateAsync(Guid id, CreateUpdateWorkTaskResultDto input)
+        {
+            await CheckUpdatePolicyAsync();
+            var entity = await GetEntityByIdAsync(id);
+            await MapToEntityAsync(input, entity);
+
+            await Repository.UpdateAsync(entity, autoSave: true);
+            return await MapToGetOutputDtoAsync(entity);
+        }
+
+        /// <summary>
+        /// 提交作业任务结果。
+        /// </summary>
+        /// <param name="submitWorkTaskResult">提交的任务结果对象</param>
+        /// <exception cref="UserFriendlyException">当工单不存在且无法创建时抛出异常</exception>
+        public async Task Submit(SubmitWorkTaskResultDto submitWorkTaskResult)
+        {
+            await using var handle = await distributedLock.TryAcquireAsync("Jalrinix.SopWork:WorkTaskResultAppService", TimeSpan.FromSeconds(30));
+            if (handle is null)
+            {
+                throw new UserFriendlyException("系统繁忙，请稍后重试!");
+            }
+
+            var workTaskResultExtendProperty = new WorkTaskResultExtendProperty
+            {
+                CorrectiveActions = submitWorkTaskResult.BusinessData.CorrectiveActions,
+                ExceptionTreatment = submitWorkTaskResult.BusinessData.ExceptionTreatment,
+                WorkInstruction = submitWorkTaskResult.BusinessData.WorkInstruction,
+                MaintenanceWorkListInfo = submitWorkTaskResult.BusinessData.MaintenanceWorkListInfo,
+                IsEquipmentDeployment = submitWorkTaskResult.BusinessData.IsEquipmentDeployment,
+                EquipmentDeploymentInfo = submitWorkTaskResult.BusinessData.EquipmentDeploymentInfo,
+                ExperimentDemand = submitWorkTaskResult.BusinessData.ExperimentDemand,
+                ReagentApply = submitWorkTaskResult.BusinessData.ReagentApply,
+                HasTaskPostpempent = submitWorkTaskResult.BusinessData.HasTaskPostpempent ?? false,
+                PostponedWorkRemarks = submitWorkTaskResult.BusinessData.PostponedWorkRemarks,
+                ResponsibleRecommendations = submitWorkTaskResult.BusinessData.ResponsibleRecommendations,
+                UsedRespotatories = submitWorkTaskResult.BusinessData.UsedRespotatories,
+                ImprovementSuggestion = submitWorkTaskResult.BusinessData.ImprovementSuggestion,
+                CheckList = submitWorkTaskResult.BusinessData.CheckList,
+        };
+
+
+            var result = await _workTaskResultRepository.GetByIdAndUserIdAsync(submitWorkTaskResult.Id,
+                CurrentUser.GetId());
+            
+            if (result is null)
+            {
+                if (submitWorkTaskResult.CanBeCreate is not null && submitWorkTaskResult.CanBeCreate.Value)
+                {
+                    //无工单记录，先创建再提交
+                    var workTask =
+                        await _workTaskRepository.FirstOrDefaultAsync(new WorkTaskByIdSpecification(submitWorkTaskResult
+                            .TaskRecordId));
+                    if (workTask is null)
+                    {
+                        throw new UserFriendlyException("工单记录不存在，无法创建!");
+                    }
+
+                    var newWorkResult = new WorkTaskResult(submitWorkTaskResult.TaskRecordId,
+                            workTask.ActualStartTime,
+                            workTask.ActualCompleteTime ?? default,
+                            workTask.RootTaskType,
+                            workTask.RootPointId,
+                            CurrentUser.UserName,
+                            workTask.AssignedPersonName,
+                            _currentTenant.Id,
+                            CurrentUser.GetId())
+                        { ExtendProperty = workTaskResultExtendProperty };
+
+                    #region new code
+
+                    if (submitWorkTaskResult.SubmitWorkResults is not null )
+                    {
+                        foreach (var submitWorkResult in submitWorkTaskResult.SubmitWorkResults)
+                        {
+                            UpdateWorkResultInput(submitWorkResult, newWorkResult);
+                        }
+                    }
+                    await _workTaskResultRepository.InsertAsync(newWorkResult, autoSave: true);
+                    if (submitWorkTaskResult.BusinessData is not null)
+                    {
+                        List<System.Guid> approvalNodeUserId = new List<Guid>();
+                        {
+                            List<string> userids = new List<string>();
+                            foreach (var itemList in approvalNodeUserId)
+                            {
+                                userids.Add(itemList.ToString());
+                            }
+
+                            submitWorkTaskResult.BusinessData.Variables.Add("flow_nextNodeCandidateUserIds",
+                                userids.JoinAsString("|"));
+                            submitWorkTaskResult.BusinessData.Variables.Add("initiatorUser", CurrentUser.GetId().ToString());
+                            var param = await ProcessHelper.GetProcessParam(submitWorkTaskResult.BusinessData.Variables);
+                            param.ApprovalNodeUserId = submitWorkTaskResult.BusinessData.Variables.ContainsKey("flow_nextNodeCandidateUserIds")?submitWorkTaskResult.BusinessData.Variables["flow_nextNodeCandidateUserIds"].Replace("|",","):null;
+                            var business = new BusinessDTO
+                            {
+                                Id = newWorkResult.Id.ToString(),
+                                Title = $"{newWorkResult.AssignedPersonName}-{newWorkResult.ActualStartTime.ToString("yyyyMMdd")}-单据审批",
+                                DataType = "真实",
+                                BusinessKey = newWorkResult.Id.ToString(),
+                                WorkFlowGroupName = Consts.WorkFlowGroupName,
+                                WorkFlowDefinitionType = WorkFlowDefinitionType.TaskResult,
+                                Data = JSONHelper.ToJSON(param),
+                                ApplicationName = applicationName,
+                                ApiName = null,
+                                ProcessInstanceId = null,
+                                Variables = submitWorkTaskResult.BusinessData.Variables
+                            };
+                            var processResult = await _abpFlowableService.CreateProcessAsync(business);
+                            if (processResult.Code != 0)
+                            {
+                                Logger.LogInformation("巡检任务结果创建审批单失败：" + JSONHelper.ToJSON(processResult));
+                                throw new UserFriendlyException(processResult.Message);
+                            }
+
+                            newWorkResult.Submit(processResult.Data.ProcessInstanceId,
+                                processResult.Data.WorkFlowGroupName, CurrentUser.GetId(), submitWorkTaskResult.BusinessData,
+                                (List<string>)(userids.Count > 0 ? userids : null));
+                            await _workTaskResultRepository.UpdateAsync(newWorkResult, autoSave: true);
+                        }
+                    }
+
+                    #endregion
+
+
+                    return;
+                }
+
+                var workTaskRecord = await _workTaskRecordRepository.FindAsync(submitWorkTaskResult.TaskRecordId);
+                if (workTaskRecord is null)
+                {
+                    throw new UserFriendlyException("工单记录不存在!");
+                }
+
+                result = new WorkTaskResult(
+                    workTaskRecord.Id,
+                    workTaskRecord.ActualStartTime,
+                    workTaskRecord.ActualCompleteTime ?? default,
+                    workTaskRecord.RootTaskType,
+                    workTaskRecord.RootPointId,
+                    CurrentUser.UserName,
+                    workTaskRecord.AssignedPersonName,
+                    _currentTenant.Id,
+                    CurrentUser.GetId()
+                );
+            }
+
+
+            #region old code
+
+            if (submitWorkTaskResult.SubmitWorkResults is not null)
+            {
+                foreach (var submitWorkResult in submitWorkTaskResult.SubmitWorkResults)
+                {
+                    UpdateWorkResultInput(submitWorkResult, result);
+                }
+            }
+
+           await _workTaskResultRepository.UpdateAsync(result, autoSave: true);
+            if (submitWorkTaskResult.BusinessData is not null)
+            {
+                List<System.Guid> approvalNodeUserId = new List<Guid>();
+                List<List<System.Guid>>? OtherNodeUserId=
+                     new List<List<Guid>>();
+                _ = _taskRecordAppService.SubmitDataToProcessAsync(
+                    submitWorkTaskResult.BusinessData, result.Id, applicationName, CurrentUser, approvalNodeUserId,
+                    result.RootPointId, OtherNodeUserId);
+            }
+
+                #endregion
+
+
+        }
+
+        /// <summary>
+        /// 更新工单结果输入项
+        /// </summary>
+        /// <param name="submitWorkResult">提交的工单结果</param>
+        /// <param name="workTaskResult">工单结果对象</param>
+        private void UpdateWorkResultInput(SubmitWorkResultDto submitWorkResult, WorkTaskResult workTaskResult)
+        {
+            var wr = workTaskResult.WorkResults?.FirstOrDefault(row => row.Id == submitWorkResult.Id);
+            if (wr is null)
+            {
+                var newModel = ObjectMapper.Map<SubmitWorkResultDto,
+                    Jalrinix.SopWork.WorkResults.WorkResult>(submitWorkResult);
+                workTaskResult.WorkResults.Add(newModel);
+            }
+            else
+            {
+                wr.WorkResultProperty = submitWorkResult.ResultProperty;
+                if (!string.IsNullOrWhiteSpace(submitWorkResult.ValueFile))
+                {
+                    var dto = submitWorkResult.ValueFile.ToObject<CommonHdFileInfoDto>();
+                    if (!string.IsNullOrWhiteSpace(dto.BusinessId))
+                    {
+                        var wrAttach = new WorkResultAttachment
+                        {
+                            AttachmentId = wr.Id,
+                            ReferenceId = dto.BusinessId,
+                            FileId = Guid.Parse(dto.FileUploadId),
+                            Name = dto.FileName,
+                            Ext = dto.FileExt,
+                            Size = dto.SizeInKb,
+                            HistoryFileId = dto.HistoryFileId,
+                            TenantId = CurrentTenant.Id,
+                            CreatorId = CurrentUser.GetId()
+                        };
+                        var extName = Path.GetExtension(wrAttach.Name);
+                        if (!string.IsNullOrWhiteSpace(extName) &&
+                            new[] { ".jpg", ".png", ".bmp", ".jpeg" }.Contains(extName.ToLower()))
+                        {
+                            wrAttach.IsImageAlert = submitWorkResult.IsImageAlert;
+                        }
+
+                        if (submitWorkResult.BusinessData is null)
+                        {
+                            workTaskResult.WorkResultAttachments.Add(wrAttach);
+                        }
+                        else
+                        {
+                            var attach = workTaskResult.WorkResultAttachments.FirstOrDefault(attachment =>
+                                attachment.FileId == wrAttach.FileId &&
+                                attachment.AttachmentId == wrAttach.AttachmentId);
+                            if (attach is null)
+                            {
+                                workTaskResult.WorkResultAttachments.Add(wrAttach);
+                            }
+                        }
+                    }
+                }
+
+                wr.BusinessData = submitWorkResult.BusinessData;
+            }
+        }
+
+        /// <summary>
+        /// 处理审批事件回调
+        /// </summary>
+        /// <param name="input">回调处理的输入参数</param>
+        /// <returns>异步任务</returns>
+        public async Task ApprovalCallback(ProcessCallbackRequestDto input)
+        {
+            if (input.BusinessId is null)
+            {
+                Logger.LogInformation($"巡检任务结果审批流程回调错误:BusinessId为空!");
+                return;
+            }
+
+            var wtr = await _workTaskResultRepository.FindAsync(Guid.Parse(input.BusinessId));
+            if (wtr is null)
+            {
+                Logger.LogInformation("巡检任务结果审批流程回调错误:申请单({id})不存在!", input.BusinessId);
+                return;
+            }
+
+            if (wtr.Status != WorkResultStatus.PendingApproval)
+            {
+                Logger.LogInformation(
+                    "巡检任务结果审批流程回调错误:回调函数仅应处理待审批状态的申请单,当前单据状态[{status}]！", wtr.Status);
+                return;
+            }
+
+            if (!input.EndEventName.IsNullOrWhiteSpace() && (input.EndEventName.Contains("驳回") || input.EndEventName.Contains("拒绝")))
+            {
+                wtr.Reject(true);
+                await _workTaskResultRepository.UpdateAsync(wtr, autoSave: true);
+                return;
+            }
+
+            wtr.Complete();
+            await _workTaskResultRepository.UpdateAsync(wtr, autoSave: true);
+        }}
+}
