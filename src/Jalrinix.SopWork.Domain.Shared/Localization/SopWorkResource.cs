@@ -1,0 +1,5 @@
+namespace Jalrinix.SopWork.Localization;
+
+public class SopWorkResource
+{
+}
