@@ -1,110 +1,69 @@
 // Stand-in for ABP Framework: object mapping over AutoMapper (profiles by module assembly, validation at start)
-using System.Linq.Expressions;
-using System.Reflection;
-using AutoMapper;
-using AutoMapper.Internal;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Options;
-using Volo.Abp.AutoMapper;
-using Volo.Abp.ObjectMapping;
+namespace Volo.Abp.AutoMapper;
 
-namespace Volo.Abp.ObjectMapping
+public class AbpAutoMapperOptions
 {
-    public interface IObjectMapper
+    public List<Action<IMapperConfigurationExpression>> Configurators { get; } = new();
+    public HashSet<Type> ValidatingProfiles { get; } = new();
+
+    public void AddMaps<TModule>(bool validate = false)
     {
-        TDestination Map<TSource, TDestination>(TSource source);
-        TDestination Map<TSource, TDestination>(TSource source, TDestination destination);
+        var assembly = typeof(TModule).Assembly;
+        Configurators.Add(c => c.AddMaps(assembly));
+        if (!validate) return;
+        foreach (var profile in GetTypes(assembly).Where(t => typeof(Profile).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition))
+        {
+            ValidatingProfiles.Add(profile);
+        }
     }
 
-    public interface IObjectMapper<TContext> : IObjectMapper { }
+
+    private static IEnumerable<Type> GetTypes(Assembly assembly)
+    {
+        try { return assembly.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null)!; }
+    }
 }
 
-namespace Volo.Abp.AutoMapper
+public class MapperAccessor
 {
-    public class AbpAutoMapperOptions
-    {
-        public List<Action<IMapperConfigurationExpression>> Configurators { get; } = new();
-        public HashSet<Type> ValidatingProfiles { get; } = new();
+    private readonly Lazy<(MapperConfiguration Configuration, IMapper Mapper)> _mapper;
 
-        public void AddMaps<TModule>(bool validate = false)
+    public MapperAccessor(IOptions<AbpAutoMapperOptions> options, IServiceProvider serviceProvider)
+    {
+        _mapper = new Lazy<(MapperConfiguration, IMapper)>(() =>
         {
-            var assembly = typeof(TModule).Assembly;
-            Configurators.Add(c => c.AddMaps(assembly));
-            if (!validate) return;
-            foreach (var profile in GetTypes(assembly).Where(t => typeof(Profile).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition))
+            var expression = new MapperConfigurationExpression();
+            expression.ConstructServicesUsing(t => ActivatorUtilities.GetServiceOrCreateInstance(serviceProvider, t));
+            foreach (var configure in options.Value.Configurators) configure(expression);
+            var configuration = new MapperConfiguration(expression);
+            foreach (var profile in options.Value.ValidatingProfiles)
             {
-                ValidatingProfiles.Add(profile);
+                ((IGlobalConfiguration)configuration).AssertConfigurationIsValid(profile.FullName!);
             }
-        }
-
-        public void AddProfile<TProfile>(bool validate = false) where TProfile : Profile, new()
-        {
-            Configurators.Add(c => c.AddProfile<TProfile>());
-            if (validate) ValidatingProfiles.Add(typeof(TProfile));
-        }
-
-        private static IEnumerable<Type> GetTypes(Assembly assembly)
-        {
-            try { return assembly.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null)!; }
-        }
+            return (configuration, configuration.CreateMapper(t => ActivatorUtilities.GetServiceOrCreateInstance(serviceProvider, t)));
+        });
     }
 
-    public class MapperAccessor
-    {
-        private readonly Lazy<(MapperConfiguration Configuration, IMapper Mapper)> _mapper;
-
-        public MapperAccessor(IOptions<AbpAutoMapperOptions> options, IServiceProvider serviceProvider)
-        {
-            _mapper = new Lazy<(MapperConfiguration, IMapper)>(() =>
-            {
-                var expression = new MapperConfigurationExpression();
-                expression.ConstructServicesUsing(t => ActivatorUtilities.GetServiceOrCreateInstance(serviceProvider, t));
-                foreach (var configure in options.Value.Configurators) configure(expression);
-                var configuration = new MapperConfiguration(expression);
-                foreach (var profile in options.Value.ValidatingProfiles)
-                {
-                    ((IGlobalConfiguration)configuration).AssertConfigurationIsValid(profile.FullName!);
-                }
-                return (configuration, configuration.CreateMapper(t => ActivatorUtilities.GetServiceOrCreateInstance(serviceProvider, t)));
-            });
-        }
-
-        public IMapper Mapper => _mapper.Value.Mapper;
-        public void Validate() => _ = _mapper.Value;
-    }
-
-    public class AutoMapperObjectMapper : IObjectMapper
-    {
-        private readonly MapperAccessor _accessor;
-        public AutoMapperObjectMapper(MapperAccessor accessor) => _accessor = accessor;
-
-        public virtual TDestination Map<TSource, TDestination>(TSource source) => _accessor.Mapper.Map<TSource, TDestination>(source);
-        public virtual TDestination Map<TSource, TDestination>(TSource source, TDestination destination) => _accessor.Mapper.Map(source, destination);
-    }
-
-    public class AutoMapperObjectMapper<TContext> : AutoMapperObjectMapper, IObjectMapper<TContext>
-    {
-        public AutoMapperObjectMapper(MapperAccessor accessor) : base(accessor) { }
-    }
-
-    public static class AutoMapperExpressionExtensions
-    {
-        public static IMappingExpression<TDestination, TMember> Ignore<TDestination, TMember, TResult>(
-            this IMappingExpression<TDestination, TMember> mappingExpression, Expression<Func<TMember, TResult>> destinationMember) =>
-            mappingExpression.ForMember(destinationMember, options => options.Ignore());
-    }
+    public IMapper Mapper => _mapper.Value.Mapper;
+    public void Validate() => _ = _mapper.Value;
 }
 
-namespace Microsoft.Extensions.DependencyInjection
+public class AutoMapperObjectMapper(MapperAccessor accessor) : IObjectMapper
 {
-    public static class AbpAutoMapperServiceCollectionExtensions
-    {
-        public static IServiceCollection AddAutoMapperObjectMapper<TContext>(this IServiceCollection services) =>
-            services.AddTransient<IObjectMapper<TContext>, AutoMapperObjectMapper<TContext>>();
 
-        public static IServiceCollection AddAutoMapperObjectMapper(this IServiceCollection services) =>
-            services.AddTransient<IObjectMapper, AutoMapperObjectMapper>();
-    }
+    public virtual TDestination Map<TSource, TDestination>(TSource source) => accessor.Mapper.Map<TSource, TDestination>(source);
+    public virtual TDestination Map<TSource, TDestination>(TSource source, TDestination destination) => accessor.Mapper.Map(source, destination);
+}
+
+public class AutoMapperObjectMapper<TContext> : AutoMapperObjectMapper, IObjectMapper<TContext>
+{
+    public AutoMapperObjectMapper(MapperAccessor accessor) : base(accessor) { }
+}
+
+public static class AutoMapperExpressionExtensions
+{
+    public static IMappingExpression<TDestination, TMember> Ignore<TDestination, TMember, TResult>(
+        this IMappingExpression<TDestination, TMember> mappingExpression, Expression<Func<TMember, TResult>> destinationMember) =>
+        mappingExpression.ForMember(destinationMember, options => options.Ignore());
 }

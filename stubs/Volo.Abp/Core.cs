@@ -1,56 +1,43 @@
-// Stand-in for ABP Framework: core exceptions, remote service attribute, soft delete and authorization exception
-using Microsoft.Extensions.Logging;
+// Stand-in for ABP Framework: core exceptions, remote service attribute and soft delete
+namespace Volo.Abp;
 
-namespace Volo.Abp
+public class AbpException : Exception
 {
-    public class AbpException : Exception
+    public AbpException() { }
+    public AbpException(string? message, Exception? innerException = null) : base(message, innerException) { }
+}
+
+public class BusinessException : AbpException
+{
+    public string? Code { get; set; }
+    public string? Details { get; set; }
+    public LogLevel LogLevel { get; set; }
+
+    public BusinessException(string? code = null, string? message = null, string? details = null, Exception? innerException = null, LogLevel logLevel = LogLevel.Warning)
+        : base(message, innerException)
     {
-        public AbpException() { }
-        public AbpException(string? message, Exception? innerException = null) : base(message, innerException) { }
-    }
-
-    public class BusinessException : AbpException
-    {
-        public string? Code { get; set; }
-        public string? Details { get; set; }
-        public LogLevel LogLevel { get; set; }
-
-        public BusinessException(string? code = null, string? message = null, string? details = null, Exception? innerException = null, LogLevel logLevel = LogLevel.Warning)
-            : base(message, innerException)
-        {
-            Code = code;
-            Details = details;
-            LogLevel = logLevel;
-        }
-    }
-
-    public class UserFriendlyException : BusinessException
-    {
-        public UserFriendlyException(string message, string? code = null, string? details = null, Exception? innerException = null, LogLevel logLevel = LogLevel.Warning)
-            : base(code, message, details, innerException, logLevel) { }
-    }
-
-    public interface IRemoteService { }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method)]
-    public class RemoteServiceAttribute : Attribute
-    {
-        public bool IsEnabled { get; set; }
-        public RemoteServiceAttribute(bool isEnabled = true) => IsEnabled = isEnabled;
-    }
-
-    public interface ISoftDelete
-    {
-        bool IsDeleted { get; }
+        Code = code;
+        Details = details;
+        LogLevel = logLevel;
     }
 }
 
-namespace Volo.Abp.Authorization
+public class UserFriendlyException : BusinessException
 {
-    public class AbpAuthorizationException : AbpException
-    {
-        public string? Code { get; set; }
-        public AbpAuthorizationException(string? message = null, string? code = null, Exception? innerException = null)
-            : base(message ?? "Authorization failed! Given policy has not granted.", innerException) => Code = code;
-    }
+    public UserFriendlyException(string message, string? code = null, string? details = null, Exception? innerException = null, LogLevel logLevel = LogLevel.Warning)
+        : base(code, message, details, innerException, logLevel) { }
+}
+
+public interface IRemoteService { }
+
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method)]
+public class RemoteServiceAttribute : Attribute
+{
+    public bool IsEnabled { get; set; }
+    public RemoteServiceAttribute(bool isEnabled = true) => IsEnabled = isEnabled;
+}
+
+public interface ISoftDelete
+{
+    bool IsDeleted { get; }
 }

@@ -1,84 +1,81 @@
 // Stand-in for ABP Framework: application DTO bases and paging/sorting requests
-using Volo.Abp.ObjectExtending;
+namespace Volo.Abp.Application.Dtos;
 
-namespace Volo.Abp.Application.Dtos
+public interface IEntityDto { }
+
+public interface IEntityDto<TKey> : IEntityDto
 {
-    public interface IEntityDto { }
+    TKey Id { get; set; }
+}
 
-    public interface IEntityDto<TKey> : IEntityDto
-    {
-        TKey Id { get; set; }
-    }
+public abstract class EntityDto : IEntityDto
+{
+}
 
-    public abstract class EntityDto : IEntityDto
-    {
-    }
+public abstract class EntityDto<TKey> : EntityDto, IEntityDto<TKey>
+{
+    public TKey Id { get; set; } = default!;
+    protected EntityDto() { }
+    protected EntityDto(TKey id) => Id = id;
+}
 
-    public abstract class EntityDto<TKey> : EntityDto, IEntityDto<TKey>
-    {
-        public TKey Id { get; set; } = default!;
-        protected EntityDto() { }
-        protected EntityDto(TKey id) => Id = id;
-    }
+public abstract class CreationAuditedEntityDto<TKey> : EntityDto<TKey>
+{
+    public DateTime CreationTime { get; set; }
+    public Guid? CreatorId { get; set; }
+}
 
-    public abstract class CreationAuditedEntityDto<TKey> : EntityDto<TKey>
-    {
-        public DateTime CreationTime { get; set; }
-        public Guid? CreatorId { get; set; }
-    }
+public abstract class AuditedEntityDto<TKey> : CreationAuditedEntityDto<TKey>
+{
+    public DateTime? LastModificationTime { get; set; }
+    public Guid? LastModifierId { get; set; }
+}
 
-    public abstract class AuditedEntityDto<TKey> : CreationAuditedEntityDto<TKey>
-    {
-        public DateTime? LastModificationTime { get; set; }
-        public Guid? LastModifierId { get; set; }
-    }
+public abstract class FullAuditedEntityDto<TKey> : AuditedEntityDto<TKey>
+{
+    public bool IsDeleted { get; set; }
+    public Guid? DeleterId { get; set; }
+    public DateTime? DeletionTime { get; set; }
+}
 
-    public abstract class FullAuditedEntityDto<TKey> : AuditedEntityDto<TKey>
-    {
-        public bool IsDeleted { get; set; }
-        public Guid? DeleterId { get; set; }
-        public DateTime? DeletionTime { get; set; }
-    }
+public abstract class ExtensibleEntityDto<TKey> : ExtensibleObject, IEntityDto<TKey>
+{
+    public TKey Id { get; set; } = default!;
+}
 
-    public abstract class ExtensibleEntityDto<TKey> : ExtensibleObject, IEntityDto<TKey>
-    {
-        public TKey Id { get; set; } = default!;
-    }
+public class ListResultDto<T>
+{
+    private IReadOnlyList<T>? _items;
+    public IReadOnlyList<T> Items { get => _items ??= new List<T>(); set => _items = value; }
+    public ListResultDto() { }
+    public ListResultDto(IReadOnlyList<T> items) => Items = items;
+}
 
-    public class ListResultDto<T>
-    {
-        private IReadOnlyList<T>? _items;
-        public IReadOnlyList<T> Items { get => _items ??= new List<T>(); set => _items = value; }
-        public ListResultDto() { }
-        public ListResultDto(IReadOnlyList<T> items) => Items = items;
-    }
+public class PagedResultDto<T> : ListResultDto<T>
+{
+    public long TotalCount { get; set; }
+    public PagedResultDto() { }
+    public PagedResultDto(long totalCount, IReadOnlyList<T> items) : base(items) => TotalCount = totalCount;
+}
 
-    public class PagedResultDto<T> : ListResultDto<T>
-    {
-        public long TotalCount { get; set; }
-        public PagedResultDto() { }
-        public PagedResultDto(long totalCount, IReadOnlyList<T> items) : base(items) => TotalCount = totalCount;
-    }
+public interface ILimitedResultRequest { int MaxResultCount { get; set; } }
+public interface IPagedResultRequest : ILimitedResultRequest { int SkipCount { get; set; } }
+public interface ISortedResultRequest { string? Sorting { get; set; } }
+public interface IPagedAndSortedResultRequest : IPagedResultRequest, ISortedResultRequest { }
 
-    public interface ILimitedResultRequest { int MaxResultCount { get; set; } }
-    public interface IPagedResultRequest : ILimitedResultRequest { int SkipCount { get; set; } }
-    public interface ISortedResultRequest { string? Sorting { get; set; } }
-    public interface IPagedAndSortedResultRequest : IPagedResultRequest, ISortedResultRequest { }
+public class LimitedResultRequestDto : ILimitedResultRequest
+{
+    public static int DefaultMaxResultCount { get; set; } = 10;
+    public static int MaxMaxResultCount { get; set; } = 1000;
+    public virtual int MaxResultCount { get; set; } = DefaultMaxResultCount;
+}
 
-    public class LimitedResultRequestDto : ILimitedResultRequest
-    {
-        public static int DefaultMaxResultCount { get; set; } = 10;
-        public static int MaxMaxResultCount { get; set; } = 1000;
-        public virtual int MaxResultCount { get; set; } = DefaultMaxResultCount;
-    }
+public class PagedResultRequestDto : LimitedResultRequestDto, IPagedResultRequest
+{
+    public virtual int SkipCount { get; set; }
+}
 
-    public class PagedResultRequestDto : LimitedResultRequestDto, IPagedResultRequest
-    {
-        public virtual int SkipCount { get; set; }
-    }
-
-    public class PagedAndSortedResultRequestDto : PagedResultRequestDto, IPagedAndSortedResultRequest
-    {
-        public virtual string? Sorting { get; set; }
-    }
+public class PagedAndSortedResultRequestDto : PagedResultRequestDto, IPagedAndSortedResultRequest
+{
+    public virtual string? Sorting { get; set; }
 }

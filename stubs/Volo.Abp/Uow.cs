@@ -1,102 +1,83 @@
 // Stand-in for ABP Framework: unit of work (saves every AbpDbContext resolved in the scope)
-using Microsoft.EntityFrameworkCore;
+namespace Volo.Abp.Uow;
 
-namespace Volo.Abp.Uow
+public interface IUnitOfWork : IDisposable
 {
-    public interface IUnitOfWork : IDisposable
+    Task SaveChangesAsync(CancellationToken cancellationToken = default);
+    Task CompleteAsync(CancellationToken cancellationToken = default);
+}
+
+public interface IUnitOfWorkManager
+{
+    IUnitOfWork? Current { get; }
+    IUnitOfWork Begin(bool requiresNew = false, bool isTransactional = false);
+}
+
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Interface)]
+public class UnitOfWorkAttribute : Attribute
+{
+}
+
+public class UnitOfWorkManager : IUnitOfWorkManager
+{
+    private readonly List<DbContext> _dbContexts = new();
+    private UnitOfWork? _current;
+
+    public IUnitOfWork? Current => _current;
+
+    public IUnitOfWork Begin(bool requiresNew = false, bool isTransactional = false)
     {
-        Guid Id { get; }
-        bool IsCompleted { get; }
-        Task SaveChangesAsync(CancellationToken cancellationToken = default);
-        Task CompleteAsync(CancellationToken cancellationToken = default);
+        if (_current != null && !requiresNew) return new ChildUnitOfWork(_current);
+        var unitOfWork = new UnitOfWork(this, _current);
+        _current = unitOfWork;
+        return unitOfWork;
     }
 
-    public interface IUnitOfWorkManager
+    internal void Track(DbContext dbContext)
     {
-        IUnitOfWork? Current { get; }
-        IUnitOfWork Begin(bool requiresNew = false, bool isTransactional = false);
+        lock (_dbContexts) _dbContexts.Add(dbContext);
     }
 
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Interface)]
-    public class UnitOfWorkAttribute : Attribute
+    internal async Task SaveAllAsync(CancellationToken cancellationToken)
     {
-        public bool? IsTransactional { get; set; }
-    }
-
-    public class UnitOfWorkManager : IUnitOfWorkManager
-    {
-        private readonly List<DbContext> _dbContexts = new();
-        private UnitOfWork? _current;
-
-        public IUnitOfWork? Current => _current;
-
-        public IUnitOfWork Begin(bool requiresNew = false, bool isTransactional = false)
+        List<DbContext> contexts;
+        lock (_dbContexts) contexts = _dbContexts.ToList();
+        foreach (var context in contexts)
         {
-            if (_current != null && !requiresNew) return new ChildUnitOfWork(_current);
-            var unitOfWork = new UnitOfWork(this, _current);
-            _current = unitOfWork;
-            return unitOfWork;
-        }
-
-        internal void Track(DbContext dbContext)
-        {
-            lock (_dbContexts) _dbContexts.Add(dbContext);
-        }
-
-        internal async Task SaveAllAsync(CancellationToken cancellationToken)
-        {
-            List<DbContext> contexts;
-            lock (_dbContexts) contexts = _dbContexts.ToList();
-            foreach (var context in contexts)
-            {
-                if (context.ChangeTracker.HasChanges()) await context.SaveChangesAsync(cancellationToken);
-            }
-        }
-
-        internal void Exit(UnitOfWork unitOfWork)
-        {
-            if (_current == unitOfWork) _current = unitOfWork.Outer;
+            await context.SaveChangesAsync(cancellationToken);
         }
     }
 
-    public class UnitOfWork : IUnitOfWork
+    internal void Exit(UnitOfWork unitOfWork)
     {
-        private readonly UnitOfWorkManager _manager;
-        internal UnitOfWork? Outer { get; }
-        public Guid Id { get; } = Guid.NewGuid();
-        public bool IsCompleted { get; private set; }
+        if (_current == unitOfWork) _current = unitOfWork.Outer;
+    }
+}
 
-        internal UnitOfWork(UnitOfWorkManager manager, UnitOfWork? outer)
-        {
-            _manager = manager;
-            Outer = outer;
-        }
+public class UnitOfWork : IUnitOfWork
+{
+    private readonly UnitOfWorkManager _manager;
+    internal UnitOfWork? Outer { get; }
 
-        public Task SaveChangesAsync(CancellationToken cancellationToken = default) => _manager.SaveAllAsync(cancellationToken);
-
-        public async Task CompleteAsync(CancellationToken cancellationToken = default)
-        {
-            await SaveChangesAsync(cancellationToken);
-            IsCompleted = true;
-        }
-
-        public void Dispose() => _manager.Exit(this);
+    internal UnitOfWork(UnitOfWorkManager manager, UnitOfWork? outer)
+    {
+        _manager = manager;
+        Outer = outer;
     }
 
-    internal sealed class ChildUnitOfWork : IUnitOfWork
+    public Task SaveChangesAsync(CancellationToken cancellationToken = default) => _manager.SaveAllAsync(cancellationToken);
+
+    public async Task CompleteAsync(CancellationToken cancellationToken = default)
     {
-        private readonly IUnitOfWork _parent;
-        public ChildUnitOfWork(IUnitOfWork parent) => _parent = parent;
-        public Guid Id => _parent.Id;
-        public bool IsCompleted { get; private set; }
-        public Task SaveChangesAsync(CancellationToken cancellationToken = default) => _parent.SaveChangesAsync(cancellationToken);
-
-        public Task CompleteAsync(CancellationToken cancellationToken = default)
-        {
-            IsCompleted = true;
-            return Task.CompletedTask;
-        }
-
-        public void Dispose() { }
+        await SaveChangesAsync(cancellationToken);
     }
+
+    public void Dispose() => _manager.Exit(this);
+}
+
+internal sealed class ChildUnitOfWork(IUnitOfWork parent) : IUnitOfWork
+{
+    public Task SaveChangesAsync(CancellationToken cancellationToken = default) => parent.SaveChangesAsync(cancellationToken);
+    public Task CompleteAsync(CancellationToken cancellationToken = default) => Task.CompletedTask;
+    public void Dispose() { }
 }
