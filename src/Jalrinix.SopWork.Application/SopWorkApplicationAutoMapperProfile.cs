@@ -1,35 +1,23 @@
 using AutoMapper;
-using Jalrinix.AbpExtensions.Core.Tools;
 using Jalrinix.AlertConfig.Configurations.Dtos;
-using Jalrinix.AlertConfig.Configurations.Etos;
-using Jalrinix.SopWork.Basals;
 using Jalrinix.SopWork.Commons;
 using Jalrinix.SopWork.Commons.Dtos;
-using Jalrinix.SopWork.Commons.Etos;
 using Jalrinix.SopWork.Enums;
 using Jalrinix.SopWork.PatrolItems;
 using Jalrinix.SopWork.PatrolItems.Dtos;
-using Jalrinix.SopWork.PatrolItems.Etos;
 using Jalrinix.SopWork.PatrolModels;
 using Jalrinix.SopWork.PatrolModels.Dtos;
-using Jalrinix.SopWork.PatrolModels.Etos;
 using Jalrinix.SopWork.Tagging;
 using Jalrinix.SopWork.Tagging.Dtos;
-using Jalrinix.SopWork.Tagging.Etos;
 using Jalrinix.SopWork.WorkFlows;
 using Jalrinix.SopWork.WorkFlows.Dtos;
-using Jalrinix.SopWork.WorkFlows.Etos;
 using Jalrinix.SopWork.WorkResults;
 using Jalrinix.SopWork.WorkResults.Dtos;
 using Jalrinix.SopWork.WorkResults.Etos;
 using Jalrinix.SopWork.WorkResults.WorkOrders;
 using Jalrinix.SopWork.Works;
 using Jalrinix.SopWork.Works.Dtos;
-using Jalrinix.SopWork.Works.Etos;
 using Volo.Abp.AutoMapper;
-using Jalrinix.SopWork.WorkResults.WorkRequests;
-using Jalrinix.SopWork.WorkResults.WorkRequests.Dtos;
-using Jalrinix.SopWork.WorkResults.WorkRequests.Etos;
 using Jalrinix.SopWork.WorkTasks;
 using Jalrinix.SopWork.WorkTasks.Dtos;
 
@@ -73,7 +61,8 @@ public class SopWorkApplicationAutoMapperProfile : Profile
         
         
         CreateMap<WorkFlow, WorkFlowDto>();
-        CreateMap<CreateUpdateWorkFlowDto, WorkFlow>(MemberList.Source);
+        CreateMap<CreateUpdateWorkFlowDto, WorkFlow>(MemberList.Source)
+            .ForSourceMember(x => x.WorkFlowPointDtos, d => d.DoNotValidate());
         CreateMap<CreateWorkFlowDto, WorkFlow>(MemberList.Source)
             .ForSourceMember(x => x.WorkFlowPoints, d => d.DoNotValidate())
             .ForSourceMember(x => x.IsPublishSnapshot, d => d.DoNotValidate());
@@ -116,6 +105,9 @@ public class SopWorkApplicationAutoMapperProfile : Profile
             .Ignore(x => x.ResultStatusValue)
             .Ignore(x => x.TaskResult);
         CreateMap<CreateUpdateWorkResultDto, WorkResult>(MemberList.Source);
+        CreateMap<SubmitWorkResultDto, WorkResult>(MemberList.None)
+            .ForMember(x => x.WorkResultProperty, o => o.MapFrom(x => x.ResultProperty));
+        CreateMap<SubmitWorkResultItemDto, WorkResultItem>(MemberList.None);
 
         CreateMap<WorkResultItem, WorkResultItemDto>();
         CreateMap<CreateUpdateWorkResultItemDto, WorkResultItem>(MemberList.Source);

@@ -1,5 +1,4 @@
 using Jalrinix.SopWork.Commons.Dtos;
-using Jalrinix.AlertConfig.Domain.Shared;
 using Volo.Abp;
 using System;
 using System.Data.Common;

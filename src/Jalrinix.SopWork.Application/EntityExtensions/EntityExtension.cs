@@ -4,6 +4,7 @@ using Jalrinix.EquipmentManagement.ExtendProperties.Dtos;
 using Jalrinix.ExtendPropertyManagement.ExtendProperties;
 using Jalrinix.SopWork.PatrolItems;
 using Jalrinix.SopWork.PatrolModels;
+using Jalrinix.SopWork.WorkFlows;
 using Jalrinix.SopWork.Works;
 using Jalrinix.SopWork.Works.Dtos;
 using Jalrinix.SopWork.WorkFlows.Dtos;
@@ -181,6 +182,29 @@ public static class EntityExtension
         item.SetUnit(patrolItem.UnitId, patrolItem.Unit);
         item.SetProfessional(patrolItem.ProfessionalId, patrolItem.ProfessionalName);
         item.IsNeedExecute(patrolItem.IsExecute);
+    }
+
+    public static void Update(this WorkFlowPoint point, CreateUpdateWorkFlowPointDto dto)
+    {
+        point.PointId = dto.PointId;
+        point.PointCode = dto.PointCode;
+        point.PointName = dto.PointName;
+        point.Remark = dto.Remark;
+        point.SortNum = dto.SortNum;
+    }
+
+    public static void Update(this WorkItemWarn warn, PatrolModelItemWarn itemWarn)
+    {
+        warn.WarnId = itemWarn.WarnId;
+        warn.WarnName = itemWarn.WarnName;
+        warn.WarnLevel = itemWarn.WarnLevel;
+        warn.Expression = itemWarn.Expression;
+        warn.HaveAction = itemWarn.HaveAction;
+        warn.ExecAction = itemWarn.ExecAction;
+        warn.Phone = itemWarn.Phone;
+        warn.Content = itemWarn.Content;
+        warn.SortNum = itemWarn.SortNum;
+        warn.Remark = itemWarn.Remark;
     }
 
     public static void Update(this WorkResultItem item, WorkItemDto patrolItem)

@@ -124,6 +124,7 @@ namespace Jalrinix.SopWork.PatrolItems
         private async Task<string> getMaxCode(string title = "ITEM")
         {
             var code = $"{title}-{DateTime.Now.ToString("yyMMdd")}";
+            using var softDeleteFilter = SoftDeleteDataFilter.Disable();
             var currentSum = await AsyncExecuter.CountAsync(await _patrolItemRepository.GetQueryableAsync(), s => s.ItemCode.StartsWith(code));
             var serial = (currentSum + 1).ToString().PadLeft(4, '0');
             return $"{code}-{serial}";

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Jalrinix.Basals.Data;
 using Jalrinix.SopWork.EntityExtensions;
 using Jalrinix.SopWork.PatrolItems;
 using Jalrinix.SopWork.PatrolModels.Dtos;
@@ -11,7 +10,6 @@ using Microsoft.AspNetCore.Authorization;
 using Volo.Abp;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Caching;
-using Volo.Abp.Collections;
 using Volo.Abp.Domain.Repositories;
 
 namespace Jalrinix.SopWork.PatrolModels;
@@ -142,6 +140,7 @@ public class PatrolModelItemAppService :
     private async Task<string> GetMaxCode(string title = "ITEM")
     {
         var code = $"{title}-{DateTime.Now:yyMMdd}";
+        using var softDeleteFilter = LazyServiceProvider.LazyGetRequiredService<Volo.Abp.Data.IDataFilter<ISoftDelete>>().Disable();
         var queryable = await _patrolItemRepository.GetQueryableAsync();
         var count = await AsyncExecuter
             .CountAsync(queryable.Where(

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.Application.Services;
 using System.Linq;
-using Volo.Abp.Content;
 using Jalrinix.Utility;
 using Jalrinix.SopWork.Works.Dtos;
 

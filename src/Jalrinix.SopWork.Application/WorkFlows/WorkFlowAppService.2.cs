@@ -4,39 +4,14 @@ using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using DataPipeline.Application.Contracts.LogCollectionHis;
-using Jalrinix.AbpExtensions.Authorization;
 using Jalrinix.AbpExtensions.Core.Identities;
 using Jalrinix.AbpFlowable;
-using Jalrinix.AbpFlowable.Appventure;
-using Jalrinix.AbpFlowable.Appventure.Models;
-using Jalrinix.AlertConfigs;
-using Jalrinix.AssetManagement.LedgerCategorys;
 using Jalrinix.Basals.Departments;
-using Jalrinix.Basals.OrganizationTypes;
-using Jalrinix.Basals.Responsibilitys;
-using Jalrinix.Basals.Sites;
-using Jalrinix.Basals.Sites.Dtos;
-using Jalrinix.Basals.Users;
-using Jalrinix.DeviceModelManagement.TriggerModels;
-using Jalrinix.ExtendPropertyManagement.ExtendPropertyDefinitions;
-using Jalrinix.ExtendPropertyManagement.ExtendPropertyInfos;
-using Jalrinix.ProductStructureManagement.ProductPartModels;
-using Jalrinix.ProductStructureManagement.ProductPartModels.Models;
 using Jalrinix.SopWork.AlertConfigurations;
-using Jalrinix.SopWork.Device;
 using Jalrinix.SopWork.EntityExtensions;
-using Jalrinix.SopWork.Enum;
-using Jalrinix.SopWork.PatrolMins;
-using Jalrinix.SopWork.SopW.ContentModels;
 using Jalrinix.SopWork.WorkFlows.Dtos;
 using Jalrinix.SopWork.Works;
 using Jalrinix.SopWork.Works.Dtos;
-using Jalrinix.Utility.Department;
-using Jalrinix.Utility.File;
-using Jalrinix.Utility.Personnel;
-using Jalrinix.Utility.Site;
-using Jalrinix.Utility.Users;
 using Microsoft.AspNetCore.Authorization;
 using Volo.Abp;
 using Volo.Abp.Application.Dtos;
@@ -47,16 +22,16 @@ using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.ObjectExtending;
 using Volo.Abp.Security.Claims;
-using Jalrinix.SopWork.LogCollectionHis;
 using Jalrinix.SopWork.PatrolModels;
 
 namespace Jalrinix.SopWork.WorkFlows
 {
     [Authorize()]
-    [RemoteService(IsEnabled = false)]
     public partial class WorkFlowAppService : CrudAppService<WorkFlow, WorkFlowDto, Guid, GetWorkFlowDto, CreateUpdateWorkFlowDto, CreateUpdateWorkFlowDto>,
         IWorkFlowAppService
     {
+        private ICurrentDepartmentProvider _currentDepartmentProvider => LazyServiceProvider.LazyGetRequiredService<ICurrentDepartmentProvider>();
+
         public async Task CreateWorksAsync(Guid id, WorkBatchDto dto)
         {
             if (dto.ItemIds.IsNullOrEmpty())
@@ -86,7 +61,7 @@ namespace Jalrinix.SopWork.WorkFlows
                     {
                         TenantId = CurrentTenant.Id,
                         WorkId = work.Id,
-                        ItemId = item.Id,
+                        ItemId = item.ItemId,
                     };
                     workItem.Update(item);
                     workItems.Add(workItem);
@@ -116,6 +91,11 @@ namespace Jalrinix.SopWork.WorkFlows
         protected override async Task<IQueryable<WorkFlow>> CreateFilteredQueryAsync(GetWorkFlowDto input)
         {
             var query = await base.CreateFilteredQueryAsync(input);
+            query = query
+           .WhereIf<WorkFlow, IQueryable<WorkFlow>>(!string.IsNullOrEmpty(input.WorkFlowCode), x => x.WorkFlowCode.Contains(input.WorkFlowCode!))
+          .WhereIf<WorkFlow, IQueryable<WorkFlow>>(!string.IsNullOrEmpty(input.WorkFlowName), x => x.WorkFlowName.Contains(input.WorkFlowName!))
+          .WhereIf<WorkFlow, IQueryable<WorkFlow>>(!string.IsNullOrEmpty(input.ModelType), x => x.ModelType.Contains(input.ModelType!))
+          .WhereIf<WorkFlow, IQueryable<WorkFlow>>(!string.IsNullOrEmpty(input.ObjectName), x => x.ObjectName.Contains(input.ObjectName!));
             if (input.StartCreationTime is not null)
             {
                 query = query.Where(x => x.CreationTime >= input.StartCreationTime);

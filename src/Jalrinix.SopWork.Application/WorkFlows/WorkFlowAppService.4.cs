@@ -1,15 +1,9 @@
 using AutoMapper;
 using Jalrinix.AbpFlowable;
 using Jalrinix.AlertConfig.Configurations.Dtos;
-using Jalrinix.AlertConfig.Rules.Dtos;
-using Jalrinix.AssetManagement.Assets.Dtos;
-using Jalrinix.AssetManagement.SysParams;
-using Jalrinix.Basals.UserConfiguration.Dtos;
-using Jalrinix.DeviceModelManagement.Devices.Enums;
 using Jalrinix.EquipmentManagement.Devices.Dtos;
 using Jalrinix.EquipmentManagement.ExtendProperties.Dtos;
 using Jalrinix.SopWork.PatrolModels;
-using Jalrinix.SopWork.SystemConfig;
 using Jalrinix.SopWork.WorkFlows.Dtos;
 using Jalrinix.SopWork.Works;
 using Jalrinix.SopWork.Works.Dtos;
@@ -34,9 +28,13 @@ namespace Jalrinix.SopWork.WorkFlows
     /// </summary>
     /// <seealso cref="Jalrinix.SopWork.WorkFlows.IWorkFlowAppService" />
     [Authorize]
-    [RemoteService(IsEnabled = false)]
     public partial class WorkFlowAppService : CrudAppService<WorkFlow, WorkFlowDto, Guid, GetWorkFlowDto, CreateUpdateWorkFlowDto, CreateUpdateWorkFlowDto>, IWorkFlowAppService
     {
+        private Jalrinix.EquipmentManagement.ExtendProperties.IDeviceExtendPropertyAppService _deviceExtendPropertyService => _deviceExtendPropertyAppService;
+        private Jalrinix.AlertConfig.Configurations.IAlertConfigurationAppService _alertConfigurationService => _alertConfigurationAppService;
+        private Volo.Abp.Users.ICurrentUser _identityUser => CurrentUser;
+        private Volo.Abp.Guids.IGuidGenerator _guidGenerator => GuidGenerator;
+
         public async Task BatchModelWorkOrderAsync(BatchModelWorkDto dto, Guid id)
         {
             if (id == Guid.Empty || dto.BatchModelWorkObjects.Count < 1)
@@ -46,7 +44,7 @@ namespace Jalrinix.SopWork.WorkFlows
 
             var workOrder = await _workRepository.GetAsync(id);
 
-            List<Work> items = new List<Work>();
+            List<WorkItem> items = new List<WorkItem>();
 
             PatrolModel patrolModel = await _patrolModelRepository.GetAsync(u => u.BusinessId == workOrder.DocumentNumber);
 
@@ -79,7 +77,7 @@ namespace Jalrinix.SopWork.WorkFlows
                     {
                         if (item.Ids.Contains(patrolModelItem.Id))
                         {
-                            var paramList = patrolModelItem.Parameters.Split("|");
+                            var paramList = (patrolModelItem.Parameters ?? "").Split("|");
                             string parameterIds = "";
                             foreach (var s in paramList)
                             {
@@ -138,7 +136,22 @@ namespace Jalrinix.SopWork.WorkFlows
 
             workOrder.Generate(_guidGenerator, items);
 
-            await _workFlowRepository.InsertAsync(workOrder);
+            await _workRepository.UpdateAsync(workOrder);
+        }
+
+        /// <summary>
+        /// 按设备模型版本获取设备分类
+        /// </summary>
+        private async Task<string?> GetDeviceClassificationAsync(Guid? deviceModelVersionId)
+        {
+            if (deviceModelVersionId == null)
+            {
+                return null;
+            }
+
+            var version = await LazyServiceProvider.LazyGetRequiredService<Jalrinix.DeviceModelManagement.DeviceModels.IDeviceModelVersionAppService>()
+                .GetAsync(deviceModelVersionId.Value);
+            return version?.Classification;
         }
     }
 }

@@ -4,10 +4,6 @@ using Jalrinix.EquipmentManagement.Devices;
 using Jalrinix.EquipmentManagement.Devices.Dtos;
 using Jalrinix.EquipmentManagement.ExtendProperties;
 using Jalrinix.EquipmentManagement.ExtendProperties.Dtos;
-using Jalrinix.Extend.Data;
-using Jalrinix.Extend.Data.Dtos;
-using Jalrinix.SopWork.AbpFlowable;
-using Jalrinix.SopWork.AbpFlowable.Dtos;
 using Jalrinix.SopWork.PatrolModels;
 using Jalrinix.SopWork.Works;
 using Jalrinix.SopWork.Works.Dtos;
@@ -19,21 +15,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Jalrinix.SopWork.Operations;
 using Volo.Abp;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Domain.Repositories;
-using Jalrinix.AbpFlowable.Tenant.Dtos;
 using Jalrinix.AlertConfig.Configurations;
 using Jalrinix.AlertConfig.Configurations.Dtos;
-using Jalrinix.SopWork.HandoverInfo;
-using Jalrinix.SopWork.HandoverInfo.Dtos;
-using Jalrinix.SopWork.Inspections.InspectionStrategies;
-using Jalrinix.SopWork.Inspections.Dtos;
-using Jalrinix.SopWork.Items;
-using Jalrinix.SopWork.InstanceData.Dtos;
-using Jalrinix.SopWork.WorkFlows.Enums;
 
 namespace Jalrinix.SopWork.WorkFlows
 {
@@ -103,8 +90,8 @@ namespace Jalrinix.SopWork.WorkFlows
 						ItemId = item2.ItemId
 					};
 					workItem2.Update(item2);
-					PatrolModelItem patrolModelItem = patrolModel.Items.FirstOrDefault((PatrolModelItem x) => x.Id == item2.ItemId);
-					if (patrolModelItem.Warns != null && patrolModelItem.Warns.Count > 0)
+					PatrolModelItem patrolModelItem = patrolModel.Items.FirstOrDefault((PatrolModelItem x) => x.ItemId == item2.ItemId);
+					if (patrolModelItem?.Warns != null && patrolModelItem.Warns.Count > 0)
 					{
 						workItem2.Warns = patrolModelItem.Warns.Select(delegate(PatrolModelItemWarn x)
 						{

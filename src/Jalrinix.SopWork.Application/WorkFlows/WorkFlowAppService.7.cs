@@ -2,6 +2,7 @@ using Jalrinix.SopWork.WorkFlows.Dtos;
 using Microsoft.AspNetCore.Authorization;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Caching.Distributed;
 using Jalrinix.SopWork.EntityExtensions;
@@ -12,14 +13,12 @@ using Volo.Abp.Data;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Json;
 using Volo.Abp.Linq;
-using Volo.Abp.Threading;
 
 namespace Jalrinix.SopWork.WorkFlows
 {
     /// <summary>
     /// 工作流程应用层服务实现
     /// </summary>
-    [RemoteService(false)]
     [Authorize]
     public partial class WorkFlowAppService : CrudAppService<
         WorkFlow,
@@ -139,18 +138,6 @@ namespace Jalrinix.SopWork.WorkFlows
         }
 
         /// <summary>
-        /// 通过ID获取工作流程
-        /// </summary>
-        /// <param name="id"></param>
-        /// <returns></returns>
-        public async Task<WorkFlowDto> GetAsync(Guid id)
-        {
-            var result =  await MapToGetListOutputDtoAsync(await _workFlowRepository.GetAsync(id)); 
-            result = await AutoSortNumAsync(result);
-            return result;
-        }
-
-        /// <summary>
         /// 更新工作流程（包含工艺路线、作业以及检测项）。也可根据需要扩展入参
         /// </summary>
         /// <param name="input">工艺路线对象。包含作业和检测项。也可根据需要扩展</param>
@@ -158,6 +145,32 @@ namespace Jalrinix.SopWork.WorkFlows
         public async Task<WorkFlow> EditAsync(CreateUpdateWorkFlowDto input)
         {
             return await UpdateWorkFlowAsync(input);
+        }
+
+        /// <summary>
+        /// 按流程编码更新流程及其节点；移除的节点连同其作业一并删除
+        /// </summary>
+        private async Task<WorkFlow> UpdateWorkFlowAsync(CreateUpdateWorkFlowDto input)
+        {
+            var workFlow = (await _workFlowRepository.WithDetailsAsync())
+                .Where(x => x.WorkFlowCode == input.WorkFlowCode)
+                .OrderByDescending(x => x.CreationTime)
+                .FirstOrDefault() ?? throw new UserFriendlyException("工作流程不存在!");
+            ObjectMapper.Map(input, workFlow);
+
+            var points = new List<WorkFlowPoint>();
+            foreach (var item in input.WorkFlowPointDtos)
+            {
+                var point = workFlow.Points.FirstOrDefault(x => x.PointCode == item.PointCode)
+                            ?? new WorkFlowPoint(GuidGenerator.Create()) { TenantId = CurrentTenant.Id, WorkFlowId = workFlow.Id };
+                point.Update(item);
+                points.Add(point);
+            }
+
+            workFlow.Works.RemoveAll(x => workFlow.Points.Any(p => p.Id == x.WorkFlowPointId && !points.Contains(p)));
+            workFlow.ClearWorkFlowPoints();
+            workFlow.AddWorkFlowPoints(points);
+            return await _workFlowRepository.UpdateAsync(workFlow, autoSave: true);
         }
     }
 }

@@ -10,7 +10,6 @@ using Jalrinix.ProductStructureManagement.ProductStructures;
 using Jalrinix.SopWork.AlertConfigurations;
 using Jalrinix.SopWork.EntityExtensions;
 using Jalrinix.SopWork.PatrolModels;
-using Jalrinix.SopWork.WorkPipelines;
 using Jalrinix.SopWork.WorkFlows.Dtos;
 using Jalrinix.SopWork.Works;
 using Jalrinix.SopWork.Works.Dtos;

@@ -95,22 +95,6 @@ public partial class WorkFlowAppService : CrudAppService<WorkFlow, WorkFlowDto, 
         _jsonSerializer = jsonSerializer;
     }
 
-    /// <summary>
-    /// 获取列表（带搜索过滤）
-    /// </summary>
-    protected override async Task<IQueryable<WorkFlow>> CreateFilteredQueryAsync(GetWorkFlowDto input)
-    {
-        var queryable = await base.CreateFilteredQueryAsync(input);
-
-        queryable = queryable
-           .WhereIf<WorkFlow, IQueryable<WorkFlow>>(!string.IsNullOrEmpty(input.WorkFlowCode), x => x.WorkFlowCode.Contains(input.WorkFlowCode!))
-          .WhereIf<WorkFlow, IQueryable<WorkFlow>>(!string.IsNullOrEmpty(input.WorkFlowName), x => x.WorkFlowName.Contains(input.WorkFlowName!))
-          .WhereIf<WorkFlow, IQueryable<WorkFlow>>(!string.IsNullOrEmpty(input.ModelType), x => x.ModelType.Contains(input.ModelType!))
-          .WhereIf<WorkFlow, IQueryable<WorkFlow>>(!string.IsNullOrEmpty(input.ObjectName), x => x.ObjectName.Contains(input.ObjectName!));
-
-        return queryable;
-    }
-
     protected override async Task<WorkFlow> MapToEntityAsync(CreateUpdateWorkFlowDto input)
     {
         var result = await base.MapToEntityAsync(input);
@@ -177,7 +161,7 @@ public partial class WorkFlowAppService : CrudAppService<WorkFlow, WorkFlowDto, 
                 {
                     TenantId = CurrentTenant.Id,
                     WorkId = work.Id,
-                    ItemId = modelItem.Id,
+                    ItemId = modelItem.ItemId,
                 };
                 workItem.Update(modelItem);
                 workItems.Add(workItem);

@@ -76,7 +76,7 @@ namespace Jalrinix.SopWork.WorkResults
             Guid[] workIds = null;
             if (input.WorkTaskResultId != null)
             {
-                workIds = (await _workResultRepository.GetQueryableAsync()).Where(x => x.Id == input.WorkTaskResultId).Select(x => x.Id).ToArray();
+                workIds = (await _workResultRepository.GetQueryableAsync()).Where(x => x.WorkTaskResultId == input.WorkTaskResultId).Select(x => x.Id).ToArray();
             }
             return (await base.CreateFilteredQueryAsync(input))
                 .WhereIf(input.WorkResultId != null, x => x.WorkResultId == input.WorkResultId)

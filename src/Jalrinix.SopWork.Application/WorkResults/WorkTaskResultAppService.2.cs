@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Repositories;
 using Volo.Abp.SettingManagement;
 namespace Jalrinix.SopWork.WorkResults
 {
@@ -223,44 +224,6 @@ namespace Jalrinix.SopWork.WorkResults
                 currentTeamWorker = new WorkTeamWorker(GuidGenerator.Create(), CurrentTenant.Id, workTaskResult.WorkTaskId, workTaskResult.Id, input.TeamWorkerId, input.TeamWorkerName, input.ExecutorId, input.ExecutorName);
                 await _workTeamWorkerRepository.InsertAsync(currentTeamWorker, true).ConfigureAwait(false);
             }
-        }
-
-        /// <summary>
-        /// 抢单
-        /// </summary>
-        public async Task GrabAsync(GrabInput input)
-        {
-            WorkTaskResult workTaskResult = await _workTaskResultRepository.GetAsync(input.WorkTaskResultId).ConfigureAwait(false);
-            if (workTaskResult.Status >= WorkTaskResultStatus.Executing)
-            {
-                throw new UserFriendlyException("该任务已经开始，无法领取！");
-            }
-            workTaskResult.IsCooperativeCompleted = false;
-            workTaskResult.FinishTime = null;
-            workTaskResult.IsCompleted = false;
-            workTaskResult.Status = WorkTaskResultStatus.Executing;
-            foreach (var executor in workTaskResult.Executors)
-            {
-                executor.IsCooperativeCompleted = false;
-                executor.FinishTime = null;
-                executor.IsCompleted = null;
-            }
-            foreach (var worker in workTaskResult.TeamWorkers)
-            {
-                worker.IsCooperativeCompleted = null;
-                worker.FinishTime = null;
-                worker.IsCompleted = null;
-            }
-            foreach (var workResult in workTaskResult.Works)
-            {
-                workResult.ObjectResultCount = 0;
-                workResult.ObjectCompletedCount = 0;
-                workResult.ObjectAbnormalCount = 0;
-                workResult.FinishTime = null;
-                workResult.IsCompleted = false;
-                workResult.Status = WorkTaskResultStatus.Executing;
-            }
-
         }
 
         /// <summary>

@@ -13,7 +13,6 @@ using Volo.Abp.Data;
 using Volo.Abp.Timing;
 using Volo.Abp.Uow;
 using AutoMapper.Internal.Mappers;
-using JetBrains.Annotations;
 using Volo.Abp.Caching;
 using Microsoft.Extensions.Caching.Distributed;
 using Jalrinix.AbpFlowable.ProcessInstances;
@@ -67,59 +66,5 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
         }
         statues = statues.Distinct().ToList();
         return (executorId, auditor, ids, statues);
-    }
-
-    /// <summary>
-    /// 任务协同
-    /// </summary> 
-    public virtual async Task CooperateAsync(CooperateInput input)
-    {
-        var workTaskResult = await _workTaskResultRepository.GetAsync(input.WorkTaskResultId);
-        if (workTaskResult.Status > WorkResultStatus.NotStart)
-        {
-            throw new UserFriendlyException("该任务已经开始，无法协同！");
-        }
-        //判断指派给的执行人是否存在
-        if (input.ExecutorId != null)
-        {
-            var isExist = workTaskResult.Executors.Any(W => W.ExecutorId == input.ExecutorId);
-            if (!isExist)
-            {
-                throw new UserFriendlyException("执行人不存在，无法协助");
-            }
-        }
-
-        var item = workTaskResult.TeamWorkers.FirstOrDefault(w => w.TeamWorkerId == input.TeamWorkerId);
-        if (item == null)
-        {
-            item = new WorkTeamWorker(GuidGenerator.Create(), CurrentTenant.Id, workTaskResult.WorkTaskId, workTaskResult.Id, input.TeamWorkerId, input.TeamWorkerName, input.ExecutorId,
-                 input.ExecutorName, null);
-            await _workTeamWorkerRepository.InsertAsync(item, autoSave: true);
-        }
-    }
-
-    /// <summary>
-    /// 添加
-    /// </summary>
-    /// <param name="input"></param>
-    /// <returns></returns>
-    public override async Task<WorkTaskResultDto> CreateAsync(CreateUpdateWorkTaskResultDto input)
-    {
-        await base.CheckCreatePolicyAsync();
-        var entity = await MapToEntityAsync(input);
-        TryToSetTenantId(entity);
-        await Repository.InsertAsync(entity, autoSave: true);
-        return await MapToGetOutputDtoAsync(entity);
-    }
-
-    public override async Task<WorkTaskResultDto> GetAsync(Guid id)
-    {
-        var res = await GetEntityByIdAsync(id);
-        return await MapToGetOutputDtoAsync(res);
-    }
-
-    public virtual async Task DeleteAsync(Guid id)
-    {
-        await DeleteWorkTaskResultAsync(id);
     }
 }

@@ -1,11 +1,8 @@
 using Jalrinix.AbpExtensions.Users.Extensions;
 using Jalrinix.Basals;
-using Jalrinix.Basals.Application.Contracts.BaseDatas;
-using Jalrinix.SopWork.AbpFlowable;
 using Jalrinix.SopWork.WorkFlows;
 using Jalrinix.SopWork.WorkResults.Dtos;
 using Jalrinix.SopWork.Works;
-using Jalrinix.SopWork.Workshops;
 using Jalrinix.SopWork.WorkTasks;
 using Microsoft.Extensions.Logging;
 using System;

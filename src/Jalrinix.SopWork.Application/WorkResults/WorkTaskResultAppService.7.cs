@@ -90,28 +90,6 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
         return ObjectMapper.Map<List<WorkExecutor>, List<WorkExecutorDto>>(workTaskResults);
     }
 
-    public async Task<WorkTaskDto> GetWorkTaskAsync(Guid id)
-    {
-        return await WorkTaskCache.GetOrAddAsync(id.ToString(), async () =>
-        {
-            var workTask = await _workTaskRepository.GetAsync(id);
-
-            return ObjectMapper.Map<WorkTask, WorkTaskDto>(workTask);
-        });
-    }
-
-    public async Task<WorkTaskResultStatisticsDto> GetWorkTaskResultStatisticsAsync(Guid workTaskResultId)
-    {
-        return await _workTaskResultStatisticsCache.GetOrAddAsync(
-            workTaskResultId.ToString(),
-            async () =>
-            {
-                var workTaskResult = await _workTaskResultDapperRepository.GetWorkTaskResultStatisticsAsync(workTaskResultId);
-
-                return ObjectMapper.Map<WorkTaskResult, WorkTaskResultStatisticsDto>(workTaskResult);
-            });
-    }
-
     /// <summary>
     /// 抢单
     /// </summary>
@@ -120,6 +98,10 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
     public async Task GrabAsync(GrabInput input)
     {
         var workTaskResult = await _workTaskResultRepository.GetAsync(input.WorkTaskResultId);
+        if (workTaskResult.Status >= WorkTaskResultStatus.Executing)
+        {
+            throw new UserFriendlyException("该任务已经开始，无法领取！");
+        }
 
         var executor = new WorkExecutor(GuidGenerator.Create())
         {
@@ -129,6 +111,32 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
             ExecutorName = input.ExecutorName,
             FinishType = workTaskResult.FinishType
         };
+
+        workTaskResult.IsCooperativeCompleted = false;
+        workTaskResult.FinishTime = null;
+        workTaskResult.IsCompleted = false;
+        workTaskResult.Status = WorkTaskResultStatus.Executing;
+        foreach (var workExecutor in workTaskResult.Executors)
+        {
+            workExecutor.IsCooperativeCompleted = false;
+            workExecutor.FinishTime = null;
+            workExecutor.IsCompleted = null;
+        }
+        foreach (var worker in workTaskResult.TeamWorkers)
+        {
+            worker.IsCooperativeCompleted = null;
+            worker.FinishTime = null;
+            worker.IsCompleted = null;
+        }
+        foreach (var workResult in workTaskResult.Works)
+        {
+            workResult.ObjectResultCount = 0;
+            workResult.ObjectCompletedCount = 0;
+            workResult.ObjectAbnormalCount = 0;
+            workResult.FinishTime = null;
+            workResult.IsCompleted = false;
+            workResult.Status = WorkTaskResultStatus.Executing;
+        }
 
         // 班制派发
         if (workTaskResult.TaskType == WorkTaskType.Group)

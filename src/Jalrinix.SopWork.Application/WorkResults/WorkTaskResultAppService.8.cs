@@ -1,29 +1,18 @@
-using Jalrinix.ProductStructureManagement.RootTasks;
 using Jalrinix.SopWork.WorkResults.Dtos;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using AutoMapper.Extensions.ExpressionMapping;
 using Jalrinix.AbpExtensions.Core;
 using Jalrinix.AlertConfig;
-using Jalrinix.AlertConfig.AlertReceivers;
-using Jalrinix.AlertConfig.Dtos;
 using Jalrinix.Basals;
-using Jalrinix.Basals.Persons;
-using Jalrinix.Calibrations;
-using Jalrinix.Calibrations.Dtos;
-using Jalrinix.SopWork.AbpFlowable.ProcessApprovalRequest;
 using Jalrinix.SopWork.Domain;
 using Jalrinix.SopWork.ProcessApprovalRequest;
 using Jalrinix.SopWork.WorkTaskRecords;
 using Jalrinix.SopWork.WorkTasks;
 using Jalrinix.Utility;
-using Jalrinix.Utility.DbColumnNameLib;
 using Jalrinix.Utility.JsonNet;
-using Jalrinix.Utility.Models;
-using JetBrains.Annotations;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Logging;
@@ -37,18 +26,12 @@ using Volo.Abp.ObjectMapping;
 using DataPipeline.Application.Contracts.Common.Dtos;
 using Jalrinix.AbpFlowable;
 using Jalrinix.AbpFlowable.Dtos;
-using Jalrinix.AsSets.Dtos;
-using Jalrinix.Basals.Dtos;
-using Jalrinix.ProductStructureManagement.Dtos;
 using Jalrinix.SopWork.Domain.Shared.WorkResultExtendProperties;
-using Jalrinix.SopWork.WorkResults.Specifications;
-using Jalrinix.SopWork.WorkTaskHistories.Specifications;
-using Jalrinix.SopWork.WorkTaskRecords.Specifications;
 using Jalrinix.SopWork.WorkTasks.Specifications;
-using Jalrinix.StringsWithNumbersSeparated;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging.Abstractions;
 using Volo.Abp.Domain.Repositories;
+using Volo.Abp.Users;
 
 namespace Jalrinix.SopWork.WorkResults
 {
@@ -56,25 +39,14 @@ namespace Jalrinix.SopWork.WorkResults
         WorkTaskResultDto,
         Guid,
         GetWorkTaskResultDto,
-        CreateUpdateWorkTaskResultDto>, IWorkTaskResultAppService
+        CreateUpdateWorkTaskResultDto, CreateUpdateWorkTaskResultDto>, IWorkTaskResultAppService
     {
-
-
-        /// <summary>
-        /// 修改任务结果。
-        /// </summary>
-        /// <param name="id">任务结果的唯一标识。</param>
-        /// <param name="input">包含要更新的任务结果信息的DTO对象。</param>
-        /// <returns>返回修改后的任务结果DTO对象。</returns>
-        public async Task<WorkTaskResultDto> UpdateAsync(Guid id, CreateUpdateWorkTaskResultDto input)
-        {
-            await CheckUpdatePolicyAsync();
-            var entity = await GetEntityByIdAsync(id);
-            await MapToEntityAsync(input, entity);
-
-            await Repository.UpdateAsync(entity, autoSave: true);
-            return await MapToGetOutputDtoAsync(entity);
-        }
+        private IAbpDistributedLock distributedLock => _distributedLock;
+        private Volo.Abp.MultiTenancy.ICurrentTenant _currentTenant => CurrentTenant;
+        private const string applicationName = Consts.ApplicationName;
+        private Jalrinix.AbpFlowable.ProcessInstances.IProcessInstanceAppService _abpFlowableService => _processInstanceAppService;
+        private IWorkTaskRecordRepository _workTaskRecordRepository => LazyServiceProvider.LazyGetRequiredService<IWorkTaskRecordRepository>();
+        private WorkTaskRecordProcessService _taskRecordAppService => LazyServiceProvider.LazyGetRequiredService<WorkTaskRecordProcessService>();
 
         /// <summary>
         /// 提交作业任务结果。
@@ -200,7 +172,7 @@ namespace Jalrinix.SopWork.WorkResults
                     throw new UserFriendlyException("工单记录不存在!");
                 }
 
-                result = new WorkTaskResult(
+                result = await _workTaskResultRepository.InsertAsync(new WorkTaskResult(
                     workTaskRecord.Id,
                     workTaskRecord.ActualStartTime,
                     workTaskRecord.ActualCompleteTime ?? default,
@@ -210,7 +182,7 @@ namespace Jalrinix.SopWork.WorkResults
                     workTaskRecord.AssignedPersonName,
                     _currentTenant.Id,
                     CurrentUser.GetId()
-                );
+                ));
             }
 
 
@@ -230,7 +202,7 @@ namespace Jalrinix.SopWork.WorkResults
                 List<System.Guid> approvalNodeUserId = new List<Guid>();
                 List<List<System.Guid>>? OtherNodeUserId=
                      new List<List<Guid>>();
-                _ = _taskRecordAppService.SubmitDataToProcessAsync(
+                await _taskRecordAppService.SubmitDataToProcessAsync(
                     submitWorkTaskResult.BusinessData, result.Id, applicationName, CurrentUser, approvalNodeUserId,
                     result.RootPointId, OtherNodeUserId);
             }

@@ -10,17 +10,10 @@ using Jalrinix.AbpFlowable.ProcessInstances;
 using Jalrinix.AbpFlowable.ProcessInstances.Dtos;
 using Jalrinix.Basals.BaseDatas;
 using Jalrinix.Basals.BaseDatas.Dtos;
-using Jalrinix.ExtendPropertyManagement.Dtos;
-using Jalrinix.ExtendPropertyManagement.EntityExtendFields;
-using Jalrinix.SopWork.Dtos;
-using Jalrinix.SopWork.Permissions;
 using Jalrinix.SopWork.WorkFlows;
 using Jalrinix.SopWork.WorkResults.Dtos;
-using Jalrinix.SopWork.WorkResults.Permissions;
-using Jalrinix.SopWork.WorkTaskResults;
 using Jalrinix.SopWork.WorkTasks;
 using Jalrinix.SopWork.WorkTasks.Dtos;
-using Jalrinix.SopWork.WorkTasks.Idempotences;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Caching.Distributed;
 using Volo.Abp;
@@ -146,7 +139,7 @@ namespace Jalrinix.SopWork.WorkResults
             return result;
         }
 
-        private async Task<WorkTaskResultStatisticsDto> GetWorkTaskResultStatisticsAsync(Guid workTaskResultId)
+        public async Task<WorkTaskResultStatisticsDto> GetWorkTaskResultStatisticsAsync(Guid workTaskResultId)
         {
             return await _workTaskResultStatisticsCache.GetOrAddAsync(
                 workTaskResultId.ToString(),
@@ -190,21 +183,6 @@ namespace Jalrinix.SopWork.WorkResults
             dto.Executors = await GetWorkExecutorsAsync(dto.Id);
         }
 
-        /// <inheritdoc />
-        protected override async Task<List<WorkTaskResultDto>> MapToGetListOutputDtosAsync(List<WorkTaskResult> entities)
-        {
-            var deviceStates = await GetbaseDataOfDeviceStates();
-            var dtos = new List<WorkTaskResultDto>();
-            foreach (var entity in entities)
-            {
-                var dto = await MapToGetOutputDtoAsync(entity);
-                await SetOutputDtoForGetListAsync(dto, deviceStates);
-                dtos.Add(dto);
-            }
-
-            return dtos;
-        }
-
         /// <summary>
         /// 获取基础数据
         /// </summary>
@@ -228,7 +206,7 @@ namespace Jalrinix.SopWork.WorkResults
             return result;
         }
 
-        private async Task<WorkTaskDto> GetWorkTaskAsync(Guid id)
+        public async Task<WorkTaskDto> GetWorkTaskAsync(Guid id)
         {
             return await WorkTaskCache.GetOrAddAsync(
                 id.ToString(),

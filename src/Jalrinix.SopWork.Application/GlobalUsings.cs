@@ -1,0 +1,1 @@
+global using WorkTaskResultStatus = Jalrinix.SopWork.WorkResults.WorkResultStatus;

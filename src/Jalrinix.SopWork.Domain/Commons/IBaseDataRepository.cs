@@ -1,0 +1,8 @@
+using System;
+using Volo.Abp.Domain.Repositories;
+
+namespace Jalrinix.SopWork.Commons;
+
+public interface IBaseDataRepository : IRepository<BaseData, Guid>
+{
+}
