@@ -36,7 +36,7 @@ public static class ApplicationServiceEndpoints
         return endpoints;
     }
 
-    public static Dictionary<string, (Type Service, MethodInfo Method)> BuildRoutes(IEnumerable<Assembly> assemblies, IServiceProviderIsService isService)
+    private static Dictionary<string, (Type Service, MethodInfo Method)> BuildRoutes(IEnumerable<Assembly> assemblies, IServiceProviderIsService isService)
     {
         var routes = new Dictionary<string, (Type, MethodInfo)>(StringComparer.OrdinalIgnoreCase);
         var services = assemblies.Distinct().SelectMany(a => a.GetTypes())

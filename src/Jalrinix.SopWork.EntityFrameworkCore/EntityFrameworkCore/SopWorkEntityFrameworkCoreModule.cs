@@ -12,6 +12,7 @@ public class SopWorkEntityFrameworkCoreModule : AbpModule
     public override void ConfigureServices(ServiceConfigurationContext context)
     {
         var connectionString = context.Configuration.GetConnectionString("Default") ?? "Data Source=sopwork.db";
-        context.Services.AddAbpDbContext<SopWorkDbContext>(options => options.UseSqlite(connectionString));
+        context.Services.AddAbpDbContext<SopWorkDbContext>(options =>
+            options.UseSqlite(connectionString, sqlite => sqlite.UseQuerySplittingBehavior(QuerySplittingBehavior.SingleQuery)));
     }
 }

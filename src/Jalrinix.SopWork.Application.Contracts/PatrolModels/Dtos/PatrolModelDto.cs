@@ -33,6 +33,7 @@ public class CreateUpdatePatrolModelDto
     public int? SortNum { get; set; }
     public Guid? ObjectId { get; set; }
     public string ObjectName { get; set; }
+    public string? BusinessId { get; set; }
 }
 
 public class GetPatrolModelDto : PagedAndSortedResultRequestDto

@@ -59,6 +59,7 @@ public class CreateUpdatePatrolModelItemDto
     public Guid? ProfessionalId { get; set; }
     public string ProfessionalName { get; set; }
     public int? ActionType { get; set; }
+    public string? Parameters { get; set; }
 }
 
 public class GetPatrolModelItemDto : PagedAndSortedResultRequestDto
