@@ -44,6 +44,7 @@ public abstract class AbpDbContext<TDbContext> : DbContext, IEfCoreDbContext, IA
     {
         base.ConfigureConventions(configurationBuilder);
         configurationBuilder.Properties<ExtraPropertyDictionary>().HaveConversion<ExtraPropertiesValueConverter, ExtraPropertiesValueComparer>();
+        configurationBuilder.Conventions.Remove(typeof(Microsoft.EntityFrameworkCore.Metadata.Conventions.NonNullableReferencePropertyConvention));
         configurationBuilder.Conventions.Add(_ => new AbpModelFinalizingConvention(this));
     }
 
