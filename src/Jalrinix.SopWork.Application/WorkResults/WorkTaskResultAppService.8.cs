@@ -61,7 +61,7 @@ namespace Jalrinix.SopWork.WorkResults
                 throw new UserFriendlyException("系统繁忙，请稍后重试!");
             }
 
-            var workTaskResultExtendProperty = new WorkTaskResultExtendProperty
+            var workTaskResultExtendProperty = submitWorkTaskResult.BusinessData is null ? null : new WorkTaskResultExtendProperty
             {
                 CorrectiveActions = submitWorkTaskResult.BusinessData.CorrectiveActions,
                 ExceptionTreatment = submitWorkTaskResult.BusinessData.ExceptionTreatment,
@@ -127,7 +127,7 @@ namespace Jalrinix.SopWork.WorkResults
                                 userids.Add(itemList.ToString());
                             }
 
-                            submitWorkTaskResult.BusinessData.Variables.Add("flow_nextNodeCandidateUserIds",
+                            submitWorkTaskResult.BusinessData.Variables.TryAdd("flow_nextNodeCandidateUserIds",
                                 userids.JoinAsString("|"));
                             submitWorkTaskResult.BusinessData.Variables.Add("initiatorUser", CurrentUser.GetId().ToString());
                             var param = await ProcessHelper.GetProcessParam(submitWorkTaskResult.BusinessData.Variables);
