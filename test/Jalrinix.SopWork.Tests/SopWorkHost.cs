@@ -17,6 +17,13 @@ public class SopWorkHost : WebApplicationFactory<Program>
         builder.UseSetting("ConnectionStrings:Default", $"Data Source={_database}");
     }
 
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        File.Delete(_database);
+    }
+
     public HttpClient User(Guid? userId = null)
     {
         var client = CreateClient();
