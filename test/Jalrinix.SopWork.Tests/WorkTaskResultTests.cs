@@ -212,8 +212,8 @@ public class WorkTaskResultTests : IClassFixture<SopWorkHost>
             businessData = new { hasTaskPostpempent = true, variables = new { flow_nextNodeCandidateUserIds = auditor.ToString() } },
             submitWorkResults = new[] { new { id = Guid.NewGuid(), resultProperty = "P" } } } };
 
-        await Call("submit/SubmitWorkTaskResultDto", Sub(task.Id, true));
-        await Call("submit/SubmitWorkTaskResultDto", Sub(record.Id, false));
+        await Call("submit", Sub(task.Id, true));
+        await Call("submit", Sub(record.Id, false));
         var input = new { flowableBusinessType = "TaskResult", auditor, includeDetails = true, sorting = "assignedPersonName" };
         var found = (await Call("get-list-for-audit", new { input })).GetProperty("items").EnumerateArray().ToList();
         Assert.Equal(["R25", "T25"], found.Select(x => x.GetProperty("assignedPersonName").GetString()));
@@ -221,12 +221,12 @@ public class WorkTaskResultTests : IClassFixture<SopWorkHost>
             x.GetProperty("works")[0].GetProperty("workResultProperty").GetString())));
         var (id, work) = (found[0].Id(), found[0].GetProperty("works")[0].Id());
         var file = JsonSerializer.Serialize(new { businessId = "b", fileUploadId = Guid.NewGuid(), fileName = "a.jpg" });
-        await Call("submit/SubmitWorkTaskResultDto", new { submitWorkTaskResult = new { id, submitWorkResults = new[] { new { id = work, resultProperty = "Q", valueFile = file, isImageAlert = true } } } });
+        await Call("submit", new { submitWorkTaskResult = new { id, submitWorkResults = new[] { new { id = work, resultProperty = "Q", valueFile = file, isImageAlert = true } } } });
         Assert.Equal("Q", (await Call("get", new { id })).GetProperty("works")[0].GetProperty("workResultProperty").GetString());
         Assert.Equal(1, await Count<WorkResultAttachment>(x => x.AttachmentId == work && x.IsImageAlert == true));
 
-        Assert.Equal("工单记录不存在，无法创建!", await No("submit/SubmitWorkTaskResultDto", Sub(Guid.NewGuid(), true)));
-        Assert.Equal("工单记录不存在!", await No("submit/SubmitWorkTaskResultDto", Sub(Guid.NewGuid(), false)));
+        Assert.Equal("工单记录不存在，无法创建!", await No("submit", Sub(Guid.NewGuid(), true)));
+        Assert.Equal("工单记录不存在!", await No("submit", Sub(Guid.NewGuid(), false)));
     }
 
     [Fact]

@@ -23,8 +23,6 @@ public interface IWorkTaskResultAppService : ICrudAppService<WorkTaskResultDto, 
 
     Task SubmitWorkResultAsync(SubmitWorkResultDto submitWorkResult);
 
-    Task SubmitAsync(WorkResult workResult, SubmitWorkResultDto submitWorkResult);
-
     Task SubmitWorkResultFlowable(Guid id);
 
     Task CreateWorkResultAsync(Guid id);

@@ -236,7 +236,7 @@ namespace Jalrinix.SopWork.WorkResults
             var workResult = await _workResultRepository.FindAsync(submitWorkResult.Id).ConfigureAwait(false) ?? throw new UserFriendlyException("提交对象不存在！");
 
 
-            await SubmitWorkResultAsync(workResult, submitWorkResult).ConfigureAwait(false);
+            await SubmitAsync(workResult, submitWorkResult).ConfigureAwait(false);
 
             await _workResultRepository.UpdateAsync(workResult, true).ConfigureAwait(false);
         }
