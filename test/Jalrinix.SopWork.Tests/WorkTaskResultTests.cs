@@ -3,7 +3,6 @@ using System.Text.Json;
 using Jalrinix.SopWork.EntityFrameworkCore;
 using Jalrinix.SopWork.WorkResults;
 using Jalrinix.SopWork.WorkTaskRecords;
-using Jalrinix.SopWork.WorkTasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.Domain.Entities;
@@ -29,6 +28,7 @@ public class WorkTaskResultTests : IClassFixture<SopWorkHost>
     private Task<JsonElement> Call(string method, object body) => _client.CallAsync("work-task-result/" + method, body);
     private Task<string> No(string method, object body) => _client.RefusedAsync("work-task-result/" + method, body);
     private async Task<Guid> New(object input) => (await Call("create", new { input })).Id();
+    private async Task<Guid> NewTask(object input) => (await _client.CallAsync("work-task/create", new { input })).Id();
     private static Guid Org(int n) => Guid.Parse($"3a150000-0000-0000-0000-00000000000{n}");
     private static object Executor(Guid id) => new[] { new { executorId = id, executorName = "李四" } };
 
@@ -50,19 +50,18 @@ public class WorkTaskResultTests : IClassFixture<SopWorkHost>
     [Fact]
     public async Task Crud_get_fills_task_sorting_states_statistics_and_delete_goes_through_manager()
     {
-        var task = new WorkTask { AssignedPersonName = "T20" };
-        await Add(task);
-        var old = await New(new { workTaskId = task.Id });
-        var id = await New(new { name = "R20", workTaskId = task.Id, executors = Executor(U2) });
+        var task = await NewTask(new { assignedPersonName = "T20" });
+        var old = await New(new { workTaskId = task });
+        var id = await New(new { name = "R20", workTaskId = task, executors = Executor(U2) });
         Assert.True((await Call("get", new { id = old })).GetProperty("isArchive").GetBoolean());
-        Assert.Equal(1, (await Call("get-list-count", new { input = new { workTaskId = task.Id } })).GetInt32());
+        Assert.Equal(1, (await Call("get-list-count", new { input = new { workTaskId = task } })).GetInt32());
         await Add(new WorkResult { WorkTaskResultId = id, SortNum = 2, ResultStatusId = Stopped, ResultValue = "Stopped",
             Items = { new WorkResultItem { SortNum = 2 }, new WorkResultItem { SortNum = 1, ItemName = "a" } } }, new WorkResult { WorkTaskResultId = id, SortNum = 1 });
         await Add(new WorkPoint { WorkTaskResultId = id, SortNum = 2 }, new WorkPoint { WorkTaskResultId = id, SortNum = 1, Name = "p1" });
         await Add(new WorkTaskResultStatistics { WorkTaskResultId = id, WorksCount = 2 });
         await Add(new WorkTaskResultAttachment(Guid.NewGuid(), id, Guid.NewGuid(), null, null, null, "f", null));
 
-        await Call("update", new { id, input = new { name = "R20b", workTaskId = task.Id, executors = Executor(U2) } });
+        await Call("update", new { id, input = new { name = "R20b", workTaskId = task, executors = Executor(U2) } });
         var r = await Call("get", new { id });
         Assert.Equal("R20b", r.GetProperty("name").GetString());
         Assert.Equal("T20", r.GetProperty("workTask").GetProperty("assignedPersonName").GetString());
@@ -205,18 +204,18 @@ public class WorkTaskResultTests : IClassFixture<SopWorkHost>
     [Fact]
     public async Task Submit_with_business_data_creates_the_result_and_starts_its_approval()
     {
-        var (task, record, auditor) = (new WorkTask { AssignedPersonName = "T25" }, new WorkTaskRecord { AssignedPersonName = "R25" }, Guid.NewGuid());
-        await Add(task);
+        var (task, record, auditor) = (await NewTask(new { assignedPersonName = "T25", actualStartTime = "2024-06-01T08:00:00" }), new WorkTaskRecord { AssignedPersonName = "R25" }, Guid.NewGuid());
         await Add(record);
         object Sub(Guid source, bool create) => new { submitWorkTaskResult = new { id = Guid.NewGuid(), taskRecordId = source, canBeCreate = create,
             businessData = new { hasTaskPostpempent = true, variables = new { flow_nextNodeCandidateUserIds = auditor.ToString() } },
             submitWorkResults = new[] { new { id = Guid.NewGuid(), resultProperty = "P" } } } };
 
-        await Call("submit", Sub(task.Id, true));
+        await Call("submit", Sub(task, true));
         await Call("submit", Sub(record.Id, false));
         var input = new { flowableBusinessType = "TaskResult", auditor, includeDetails = true, sorting = "assignedPersonName" };
         var found = (await Call("get-list-for-audit", new { input })).GetProperty("items").EnumerateArray().ToList();
         Assert.Equal(["R25", "T25"], found.Select(x => x.GetProperty("assignedPersonName").GetString()));
+        Assert.Equal("2024-06-01T08:00:00", found[1].GetProperty("actualStartTime").GetString());
         Assert.All(found, x => Assert.Equal((6, true, "P"), (x.GetProperty("status").GetInt32(), x.GetProperty("isDeferred").GetBoolean(),
             x.GetProperty("works")[0].GetProperty("workResultProperty").GetString())));
         var (id, work) = (found[0].Id(), found[0].GetProperty("works")[0].Id());
@@ -240,30 +239,22 @@ public class WorkTaskResultTests : IClassFixture<SopWorkHost>
         Assert.Equal(0, await Count<WorkTaskResultAttachment>(x => x.Id == file.Id));
 
         var statistics = new WorkTaskResultStatistics { WorkTaskResultId = id, ItemsCount = 5 };
-        var task = new WorkTask { AssignedPersonName = "T26" };
+        var task = await NewTask(new { assignedPersonName = "T26" });
         await Add(statistics);
-        await Add(task);
         Assert.Equal(5, (await Call("get-work-task-result-statistics", new { workTaskResultId = id })).GetProperty("itemsCount").GetInt32());
-        Assert.Equal("T26", (await Call("get-work-task", new { id = task.Id })).GetProperty("assignedPersonName").GetString());
+        Assert.Equal("T26", (await Call("get-work-task", new { id = task })).GetProperty("assignedPersonName").GetString());
         await Db(async p => await (await p.GetRequiredService<IDbContextProvider<SopWorkDbContext>>().GetDbContextAsync()).Database.ExecuteSqlRawAsync(
             "UPDATE WorkTask SET AssignedPersonName = 'X' WHERE AssignedPersonName = 'T26'; UPDATE WorkTaskResultStatistics SET ItemsCount = 9 WHERE ItemsCount = 5"));
         Assert.Equal(5, (await Call("get-work-task-result-statistics", new { workTaskResultId = id })).GetProperty("itemsCount").GetInt32());
-        Assert.Equal("T26", (await Call("get-work-task", new { id = task.Id })).GetProperty("assignedPersonName").GetString());
+        Assert.Equal("T26", (await Call("get-work-task", new { id = task })).GetProperty("assignedPersonName").GetString());
     }
 
     [Fact]
     public async Task Changed_work_task_refreshes_its_cached_dto()
     {
-        var task = new WorkTask { AssignedPersonName = "A32" };
-        await Add(task);
-        Assert.Equal("A32", (await Call("get-work-task", new { id = task.Id })).GetProperty("assignedPersonName").GetString());
-        await Db(async p =>
-        {
-            var repository = p.GetRequiredService<IWorkTaskRepository>();
-            var entity = await repository.GetAsync(task.Id);
-            entity.AssignedPersonName = "B32";
-            return await repository.UpdateAsync(entity);
-        });
-        Assert.Equal("B32", (await Call("get-work-task", new { id = task.Id })).GetProperty("assignedPersonName").GetString());
+        var id = await NewTask(new { assignedPersonName = "A32" });
+        Assert.Equal("A32", (await Call("get-work-task", new { id })).GetProperty("assignedPersonName").GetString());
+        await _client.CallAsync("work-task/update", new { id, input = new { assignedPersonName = "B32" } });
+        Assert.Equal("B32", (await Call("get-work-task", new { id })).GetProperty("assignedPersonName").GetString());
     }
 }

@@ -49,6 +49,26 @@ public class CreateUpdateWorkTaskDto
     public bool IsCompleted { get; set; }
 
     /// <summary>
+    /// 实际开始时间
+    /// </summary>
+    public DateTime ActualStartTime { get; set; }
+
+    /// <summary>
+    /// 实际完成时间
+    /// </summary>
+    public DateTime? ActualCompleteTime { get; set; }
+
+    /// <summary>
+    /// 根任务类型
+    /// </summary>
+    public int RootTaskType { get; set; }
+
+    /// <summary>
+    /// 根点位Id
+    /// </summary>
+    public Guid? RootPointId { get; set; }
+
+    /// <summary>
     /// 指派人姓名
     /// </summary>
     public string? AssignedPersonName { get; set; }
