@@ -63,8 +63,8 @@ namespace Volo.Abp.Auditing
     public interface IHasCreationTime { DateTime CreationTime { get; } }
     public interface IMayHaveCreator { Guid? CreatorId { get; } }
     public interface ICreationAuditedObject : IHasCreationTime, IMayHaveCreator { }
-    public interface IHasModificationTime { DateTime? LastModificationTime { get; } }
-    public interface IModificationAuditedObject : IHasModificationTime { Guid? LastModifierId { get; } }
+    public interface IHasModificationTime { }
+    public interface IModificationAuditedObject : IHasModificationTime { }
     public interface IAuditedObject : ICreationAuditedObject, IModificationAuditedObject { }
     public interface IHasDeletionTime : ISoftDelete { DateTime? DeletionTime { get; } }
     public interface IDeletionAuditedObject : IHasDeletionTime { Guid? DeleterId { get; } }
@@ -111,13 +111,6 @@ namespace Volo.Abp.Domain.Entities.Events.Distributed
     {
         public string EntityType { get; set; } = default!;
         public string KeysAsString { get; set; } = default!;
-
-        public EntityEto() { }
-        public EntityEto(string entityType, string keysAsString)
-        {
-            EntityType = entityType;
-            KeysAsString = keysAsString;
-        }
     }
 }
 
@@ -129,7 +122,6 @@ namespace Volo.Abp.Domain.Services
     {
         public IAbpLazyServiceProvider LazyServiceProvider { get; set; } = default!;
 
-        protected IGuidGenerator GuidGenerator => LazyServiceProvider.LazyGetRequiredService<IGuidGenerator>();
         protected ICurrentTenant CurrentTenant => LazyServiceProvider.LazyGetRequiredService<ICurrentTenant>();
     }
 }
@@ -151,7 +143,6 @@ namespace Volo.Abp.Specifications
 {
     public abstract class Specification<T>
     {
-        public virtual bool IsSatisfiedBy(T obj) => ToExpression().Compile()(obj);
         public abstract Expression<Func<T, bool>> ToExpression();
         public static implicit operator Expression<Func<T, bool>>(Specification<T> specification) => specification.ToExpression();
     }

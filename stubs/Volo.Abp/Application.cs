@@ -185,19 +185,3 @@ public abstract class CrudAppService<TEntity, TEntityDto, TKey, TGetListInput, T
 
     protected override Task<TEntityDto> MapToGetListOutputDtoAsync(TEntity entity) => MapToGetOutputDtoAsync(entity);
 }
-
-public abstract class CrudAppService<TEntity, TEntityDto, TKey, TGetListInput, TCreateInput>
-    : CrudAppService<TEntity, TEntityDto, TKey, TGetListInput, TCreateInput, TCreateInput>
-    where TEntity : class, IEntity<TKey>
-    where TEntityDto : IEntityDto<TKey>
-{
-    protected CrudAppService(IRepository<TEntity, TKey> repository) : base(repository) { }
-}
-
-public abstract class CrudAppService<TEntity, TEntityDto, TKey, TGetListInput>
-    : CrudAppService<TEntity, TEntityDto, TKey, TGetListInput, TEntityDto>
-    where TEntity : class, IEntity<TKey>
-    where TEntityDto : IEntityDto<TKey>
-{
-    protected CrudAppService(IRepository<TEntity, TKey> repository) : base(repository) { }
-}

@@ -3,18 +3,7 @@ namespace Volo.Abp.BackgroundJobs;
 
 public enum BackgroundJobPriority : byte
 {
-    Low = 5,
-    BelowNormal = 10,
-    Normal = 15,
-    AboveNormal = 20,
-    High = 25
-}
-
-[AttributeUsage(AttributeTargets.Class)]
-public class BackgroundJobNameAttribute : Attribute
-{
-    public string Name { get; }
-    public BackgroundJobNameAttribute(string name) => Name = name;
+    Normal = 15
 }
 
 public interface IAsyncBackgroundJob<in TArgs>

@@ -3,7 +3,6 @@ namespace Volo.Abp.Caching;
 
 public interface IDistributedCache<TCacheItem, TCacheKey> where TCacheItem : class
 {
-    Task<TCacheItem?> GetAsync(TCacheKey key, CancellationToken token = default);
     Task<TCacheItem?> GetOrAddAsync(TCacheKey key, Func<Task<TCacheItem>> factory, Func<DistributedCacheEntryOptions>? optionsFactory = null, CancellationToken token = default);
     Task SetAsync(TCacheKey key, TCacheItem value, DistributedCacheEntryOptions? options = null, CancellationToken token = default);
     Task RemoveAsync(TCacheKey key, CancellationToken token = default);

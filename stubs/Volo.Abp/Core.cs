@@ -3,7 +3,6 @@ namespace Volo.Abp;
 
 public class AbpException : Exception
 {
-    public AbpException() { }
     public AbpException(string? message, Exception? innerException = null) : base(message, innerException) { }
 }
 

@@ -8,7 +8,6 @@ public interface ISingletonDependency { }
 public interface IAbpLazyServiceProvider
 {
     T LazyGetRequiredService<T>() where T : notnull;
-    object LazyGetRequiredService(Type serviceType);
     T? LazyGetService<T>();
     object? LazyGetService(Type serviceType);
 }

@@ -15,8 +15,6 @@ public abstract class EntityDto : IEntityDto
 public abstract class EntityDto<TKey> : EntityDto, IEntityDto<TKey>
 {
     public TKey Id { get; set; } = default!;
-    protected EntityDto() { }
-    protected EntityDto(TKey id) => Id = id;
 }
 
 public abstract class CreationAuditedEntityDto<TKey> : EntityDto<TKey>
@@ -36,11 +34,6 @@ public abstract class FullAuditedEntityDto<TKey> : AuditedEntityDto<TKey>
     public bool IsDeleted { get; set; }
     public Guid? DeleterId { get; set; }
     public DateTime? DeletionTime { get; set; }
-}
-
-public abstract class ExtensibleEntityDto<TKey> : ExtensibleObject, IEntityDto<TKey>
-{
-    public TKey Id { get; set; } = default!;
 }
 
 public class ListResultDto<T>
@@ -66,7 +59,6 @@ public interface IPagedAndSortedResultRequest : IPagedResultRequest, ISortedResu
 public class LimitedResultRequestDto : ILimitedResultRequest
 {
     public static int DefaultMaxResultCount { get; set; } = 10;
-    public static int MaxMaxResultCount { get; set; } = 1000;
     public virtual int MaxResultCount { get; set; } = DefaultMaxResultCount;
 }
 

@@ -13,8 +13,6 @@ public class EfCoreRepository<TDbContext, TEntity> : IRepository<TEntity>
     protected async Task<DbContext> GetEfContextAsync() => (DbContext)(object)(await GetDbContextAsync())!;
     public IAsyncQueryableExecuter AsyncExecuter { get; } = new AsyncQueryableExecuter();
 
-    protected virtual CancellationToken GetCancellationToken(CancellationToken preferredValue = default) => preferredValue;
-
     public virtual async Task<DbSet<TEntity>> GetDbSetAsync() => (await GetEfContextAsync()).Set<TEntity>();
     public virtual async Task<IQueryable<TEntity>> GetQueryableAsync() => await GetDbSetAsync();
 
@@ -26,13 +24,6 @@ public class EfCoreRepository<TDbContext, TEntity> : IRepository<TEntity>
         return query;
     }
 
-    public virtual async Task<IQueryable<TEntity>> WithDetailsAsync(params Expression<Func<TEntity, object>>[] propertySelectors)
-    {
-        IQueryable<TEntity> query = await GetQueryableAsync();
-        foreach (var selector in propertySelectors) query = query.Include(selector);
-        return query;
-    }
-
     protected async Task<IQueryable<TEntity>> GetQueryAsync(bool includeDetails) => includeDetails ? await WithDetailsAsync() : await GetQueryableAsync();
 
     public virtual async Task<List<TEntity>> GetListAsync(bool includeDetails = false, CancellationToken cancellationToken = default) =>
@@ -40,12 +31,6 @@ public class EfCoreRepository<TDbContext, TEntity> : IRepository<TEntity>
 
     public virtual async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false, CancellationToken cancellationToken = default) =>
         await (await GetQueryAsync(includeDetails)).Where(predicate).ToListAsync(cancellationToken);
-
-    public virtual async Task<long> GetCountAsync(CancellationToken cancellationToken = default) =>
-        await (await GetQueryableAsync()).LongCountAsync(cancellationToken);
-
-    public virtual async Task<List<TEntity>> GetPagedListAsync(int skipCount, int maxResultCount, string sorting, bool includeDetails = false, CancellationToken cancellationToken = default) =>
-        await DynamicSorting.OrderBy(await GetQueryAsync(includeDetails), sorting).Skip(skipCount).Take(maxResultCount).ToListAsync(cancellationToken);
 
     public virtual async Task<TEntity?> FindAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default) =>
         await (await GetQueryAsync(includeDetails)).Where(predicate).SingleOrDefaultAsync(cancellationToken);

@@ -3,7 +3,6 @@ namespace Volo.Abp.Domain.Entities;
 
 public interface IEntity
 {
-    object?[] GetKeys();
 }
 
 public interface IEntity<TKey> : IEntity
@@ -13,7 +12,6 @@ public interface IEntity<TKey> : IEntity
 
 public abstract class Entity : IEntity
 {
-    public abstract object?[] GetKeys();
 }
 
 public abstract class Entity<TKey> : Entity, IEntity<TKey>
@@ -22,8 +20,6 @@ public abstract class Entity<TKey> : Entity, IEntity<TKey>
 
     protected Entity() { }
     protected Entity(TKey id) => Id = id;
-
-    public override object?[] GetKeys() => new object?[] { Id };
 }
 
 public abstract class BasicAggregateRoot<TKey> : Entity<TKey>
@@ -45,8 +41,6 @@ public class EntityNotFoundException : AbpException
     public Type? EntityType { get; set; }
     public object? Id { get; set; }
 
-    public EntityNotFoundException() { }
-    public EntityNotFoundException(string message, Exception? innerException = null) : base(message, innerException) { }
     public EntityNotFoundException(Type entityType, object? id = null, Exception? innerException = null)
         : base(id == null ? $"There is no such an entity given id. Entity type: {entityType.FullName}"
             : $"There is no such an entity. Entity type: {entityType.FullName}, id: {id}", innerException)

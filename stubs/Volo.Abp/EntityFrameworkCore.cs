@@ -3,8 +3,6 @@ namespace Volo.Abp.EntityFrameworkCore;
 
 public interface IEfCoreDbContext
 {
-    DbSet<TEntity> Set<TEntity>() where TEntity : class;
-    Task<int> SaveChangesAsync(CancellationToken cancellationToken = default);
 }
 
 public interface IDbContextProvider<TDbContext> where TDbContext : IEfCoreDbContext
@@ -87,14 +85,6 @@ public abstract class AbpDbContext<TDbContext> : DbContext, IEfCoreDbContext, IA
 
     private static Expression EfProperty<T>(Expression instance, string name) =>
         Expression.Call(typeof(EF), nameof(EF.Property), new[] { typeof(T) }, instance, Expression.Constant(name));
-
-    public override int SaveChanges(bool acceptAllChangesOnSuccess)
-    {
-        var changes = ApplyAbpConcepts();
-        var result = base.SaveChanges(acceptAllChangesOnSuccess);
-        PublishEntityEventsAsync(changes).GetAwaiter().GetResult();
-        return result;
-    }
 
     public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
     {

@@ -3,15 +3,11 @@ namespace Volo.Abp.EventBus.Local;
 
 public interface ILocalEventBus
 {
-    Task PublishAsync<TEvent>(TEvent eventData, bool onUnitOfWorkComplete = true) where TEvent : class;
     Task PublishAsync(Type eventType, object eventData, bool onUnitOfWorkComplete = true);
 }
 
 public class LocalEventBus(IServiceProvider serviceProvider) : ILocalEventBus
 {
-
-    public Task PublishAsync<TEvent>(TEvent eventData, bool onUnitOfWorkComplete = true) where TEvent : class =>
-        PublishAsync(eventData.GetType(), eventData, onUnitOfWorkComplete);
 
     public async Task PublishAsync(Type eventType, object eventData, bool onUnitOfWorkComplete = true)
     {

@@ -8,9 +8,7 @@ public interface IMultiTenant
 
 public interface ICurrentTenant
 {
-    bool IsAvailable { get; }
     Guid? Id { get; }
-    string? Name { get; }
     IDisposable Change(Guid? id, string? name = null);
 }
 
@@ -20,8 +18,6 @@ public class CurrentTenant(ICurrentPrincipalAccessor principalAccessor) : ICurre
 
     public Guid? Id => Current.Value != null ? Current.Value.Item1
         : Guid.TryParse(principalAccessor.Principal.FindFirst(AbpClaimTypes.TenantId)?.Value, out var id) ? id : null;
-    public string? Name => Current.Value?.Item2;
-    public bool IsAvailable => Id.HasValue;
 
     public IDisposable Change(Guid? id, string? name = null)
     {

@@ -6,8 +6,6 @@ public interface IRepository { }
 public interface IReadOnlyBasicRepository<TEntity> : IRepository where TEntity : class, IEntity
 {
     Task<List<TEntity>> GetListAsync(bool includeDetails = false, CancellationToken cancellationToken = default);
-    Task<long> GetCountAsync(CancellationToken cancellationToken = default);
-    Task<List<TEntity>> GetPagedListAsync(int skipCount, int maxResultCount, string sorting, bool includeDetails = false, CancellationToken cancellationToken = default);
 }
 
 public interface IReadOnlyBasicRepository<TEntity, TKey> : IReadOnlyBasicRepository<TEntity> where TEntity : class, IEntity<TKey>
@@ -20,7 +18,6 @@ public interface IReadOnlyRepository<TEntity> : IReadOnlyBasicRepository<TEntity
 {
     IAsyncQueryableExecuter AsyncExecuter { get; }
     Task<IQueryable<TEntity>> WithDetailsAsync();
-    Task<IQueryable<TEntity>> WithDetailsAsync(params Expression<Func<TEntity, object>>[] propertySelectors);
     Task<IQueryable<TEntity>> GetQueryableAsync();
     Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false, CancellationToken cancellationToken = default);
 }
@@ -34,7 +31,6 @@ public interface IBasicRepository<TEntity> : IReadOnlyBasicRepository<TEntity> w
     Task<TEntity> UpdateAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
     Task UpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default);
     Task DeleteAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
-    Task DeleteManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default);
 }
 
 public interface IBasicRepository<TEntity, TKey> : IBasicRepository<TEntity>, IReadOnlyBasicRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>

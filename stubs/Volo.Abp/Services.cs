@@ -38,7 +38,6 @@ namespace Volo.Abp.Json
     {
         string Serialize(object? obj, bool camelCase = true, bool indented = false);
         T Deserialize<T>(string jsonString, bool camelCase = true);
-        object Deserialize(Type type, string jsonString, bool camelCase = true);
     }
 
     public class AbpSystemTextJsonSerializer : IJsonSerializer
@@ -52,8 +51,6 @@ namespace Volo.Abp.Json
             JsonSerializer.Serialize(obj, obj?.GetType() ?? typeof(object), GetOptions(camelCase, indented));
 
         public T Deserialize<T>(string jsonString, bool camelCase = true) => JsonSerializer.Deserialize<T>(jsonString, GetOptions(camelCase, false))!;
-
-        public object Deserialize(Type type, string jsonString, bool camelCase = true) => JsonSerializer.Deserialize(jsonString, type, GetOptions(camelCase, false))!;
     }
 }
 

@@ -20,7 +20,6 @@ public interface ISettingDefinitionContext
 
 public interface ISettingDefinitionProvider
 {
-    void Define(ISettingDefinitionContext context);
 }
 
 public abstract class SettingDefinitionProvider : ISettingDefinitionProvider
@@ -31,7 +30,6 @@ public abstract class SettingDefinitionProvider : ISettingDefinitionProvider
 public interface ISettingDefinitionManager
 {
     SettingDefinition Get(string name);
-    SettingDefinition? GetOrNull(string name);
 }
 
 public class SettingDefinitionManager : ISettingDefinitionManager, ISettingDefinitionContext

@@ -9,9 +9,6 @@ public interface ICurrentUser
     string? Name { get; }
     string? SurName { get; }
     Guid? TenantId { get; }
-    string[] Roles { get; }
-    Claim? FindClaim(string claimType);
-    Claim[] GetAllClaims();
     bool IsInRole(string roleName);
 }
 
@@ -28,14 +25,11 @@ public class CurrentUser(ICurrentPrincipalAccessor principalAccessor) : ICurrent
     public string[] Roles => Principal.Claims.Where(c => c.Type == AbpClaimTypes.Role).Select(c => c.Value).Distinct().ToArray();
 
     public Claim? FindClaim(string claimType) => Principal.Claims.FirstOrDefault(c => c.Type == claimType);
-    public Claim[] GetAllClaims() => Principal.Claims.ToArray();
     public bool IsInRole(string roleName) => Roles.Contains(roleName);
 }
 
 public static class CurrentUserExtensions
 {
-    public static string? FindClaimValue(this ICurrentUser currentUser, string claimType) => currentUser.FindClaim(claimType)?.Value;
-
     public static Guid GetId(this ICurrentUser currentUser) =>
         currentUser.Id ?? throw new AbpException("Current user is not authenticated, so there is no user id.");
 }

@@ -6,7 +6,6 @@ namespace Jalrinix.DeviceModelManagement.DeviceModels;
 public class DeviceModelVersionDto
 {
     public Guid Id { get; set; }
-    public Guid DeviceModelId { get; set; }
     public string Classification { get; set; }
 }
 
