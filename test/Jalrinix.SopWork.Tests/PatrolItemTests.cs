@@ -64,6 +64,8 @@ public class PatrolItemTests : IClassFixture<SopWorkHost>
         Assert.Equal([c, a, b], (await _client.Sorted("patrol-item", new { sorting = "sortNum", maxResultCount = 500 })).Intersect([a, b, c]));
         await _client.CallAsync("patrol-item/update-batch-sort", new { dto = new { targetId = b, sourceId = c, position = 1 } });
         Assert.Equal([a, b, c], (await _client.Sorted("patrol-item", new { sorting = "sortNum", maxResultCount = 500 })).Intersect([a, b, c]));
+        await _client.CallAsync("patrol-item/update-batch-sort", new { dto = new { targetId = a, sourceId = b, position = 0 } });
+        Assert.Equal([a, b, c], (await _client.Sorted("patrol-item", new { sorting = "sortNum", maxResultCount = 500 })).Intersect([a, b, c]));
     }
 
     [Fact]
@@ -76,6 +78,7 @@ public class PatrolItemTests : IClassFixture<SopWorkHost>
         var mi = (await _client.CallAsync("patrol-model/get", new { id = model })).GetProperty("items")[0].Id();
         var wi = await _host.AddWork(p);
         await _client.Alert(p, "c2");
+        await _client.Alert(p, "c3", receive: false);
         async Task Check(string modelItem, string workItem)
         {
             Assert.Equal(modelItem, (await _client.CallAsync("patrol-model-item/get", new { id = mi })).GetProperty("itemName").GetString());
@@ -88,8 +91,8 @@ public class PatrolItemTests : IClassFixture<SopWorkHost>
             await _client.CallAsync("patrol-item/sync-item-data", new { dto = new { itemId = p, type } });
             await Check(modelItem, workItem);
         }
-        Assert.Equal([$"c1:{mi}>5", $"c2:{mi}>5"], await _client.Alerts(mi));
-        Assert.Equal([$"c1:{wi}>5", $"c2:{wi}>5"], await _client.Alerts(wi));
+        Assert.Equal([$"c1:{mi}>5", $"c2:{mi}>5", $"c3:{mi}>5"], await _client.Alerts(mi));
+        Assert.Equal([$"c1:{wi}>5", $"c2:{wi}>5", $"c3:{wi}>5"], await _client.Alerts(wi));
         await Rename(p, "L4");
         await _client.CallAsync("patrol-item/sync-item", new { input = new { patrolModelItemId = mi } });
         await Check("L4", "L3");
@@ -120,9 +123,9 @@ public static class PatrolApi
         return items.Select(x => x.Id()).ToList();
     }
 
-    public static Task Alert(this HttpClient client, Guid group, string name) => client.CallAsync("alert-configuration/create-group-and-config", new
+    public static Task Alert(this HttpClient client, Guid group, string name, bool receive = true) => client.CallAsync("alert-configuration/create-group-and-config", new
     {
-        input = new { groupDisplayName = "g", createUpdateAlertConfiguration = new { groupName = $"{group}", name, expression = $"{group}>5", isEnabled = true, alertConfigurationReceives = new[] { new { isEnabled = true } } } }
+        input = new { groupDisplayName = "g", createUpdateAlertConfiguration = new { groupName = $"{group}", name, expression = $"{group}>5", isEnabled = true, alertConfigurationReceives = new[] { new { isEnabled = true } }.Take(receive ? 1 : 0) } }
     });
 
     public static async Task<string[]> Alerts(this HttpClient client, Guid group) =>

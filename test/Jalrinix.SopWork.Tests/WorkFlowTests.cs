@@ -10,7 +10,8 @@ namespace Jalrinix.SopWork.Tests;
 public class WorkFlowTests : IClassFixture<SopWorkHost>
 {
     private static readonly Guid Eq1 = Guid.Parse("3a100000-0000-0000-0000-000000000001"), Eq2 = Guid.Parse("3a100000-0000-0000-0000-000000000002"),
-        Eq3 = Guid.Parse("3a100000-0000-0000-0000-000000000003"), Eq4 = Guid.Parse("3a100000-0000-0000-0000-000000000004");
+        Eq3 = Guid.Parse("3a100000-0000-0000-0000-000000000003"), Eq4 = Guid.Parse("3a100000-0000-0000-0000-000000000004"),
+        Eq5 = Guid.Parse("3a100000-0000-0000-0000-000000000005");
     private readonly SopWorkHost _host;
     private readonly HttpClient _client;
 
@@ -208,6 +209,11 @@ public class WorkFlowTests : IClassFixture<SopWorkHost>
         var pump = Assert.Single(A(works[2], "items"));
         Assert.Equal("出水温度", S(pump, "itemName"));
         Assert.Equal(["OutletTemperature:OutletTemperature>80"], await _client.Alerts(pump.Id()));
+        await DeviceAlert(Eq5, "OutletTemperature");
+        await _client.CallAsync("work-flow/batch-model-work", new { id = f, dto = new { modelType = 1, objects = new[] { new { objectInstanceId = Eq5 } } } });
+        var spare = A(A(await Get(f), "works")[3], "items");
+        Assert.Equal(["OutletTemperature:OutletTemperature>80"], await _client.Alerts(spare.Single(x => S(x, "itemName") == "出水温度").Id()));
+        Assert.Empty(await _client.Alerts(spare.Single(x => S(x, "itemName") == "外观检查").Id()));
     }
 
     [Fact]
@@ -246,8 +252,10 @@ public class WorkFlowTests : IClassFixture<SopWorkHost>
             Assert.Equal(["改", "改"], A(edited, "items").Select(x => S(x, "itemName")));
             Assert.Contains(item.Id(), A(edited, "items").Select(x => x.Id()));
             Assert.Equal("巡检项不能为空!", await _client.RefusedAsync(path, new { dto = Dto(made.Id(), "空") }));
+            var free = await _client.CallAsync(path, new { dto = new { workFlowId = f, workName = "无模型", items = new[] { new { itemId = p } } } });
+            Assert.Empty(A(Assert.Single(A(free, "items")), "warns"));
         }
-        Assert.Equal(2, A(await Get(f), "works").Length);
+        Assert.Equal(4, A(await Get(f), "works").Length);
     }
 
     [Fact]

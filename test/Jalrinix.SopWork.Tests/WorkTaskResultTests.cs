@@ -109,7 +109,7 @@ public class WorkTaskResultTests : IClassFixture<SopWorkHost>
         await Is(new { status = 4 }, c);
         await Is(new { beginTime = "2024-02-01", endTime = "2024-03-31" }, b, c);
         await Is(new { isAbnormal = false, isMissing = false }, b);
-        Assert.Equal(1, (await Call("get-list-count", new { input = new { businessType = bt, isReceive = false } })).GetInt32());
+        await Is(new { isReceive = false }, b);
     }
 
     [Fact]
@@ -120,8 +120,8 @@ public class WorkTaskResultTests : IClassFixture<SopWorkHost>
         var started = await New(new { taskType = 0, status = 4 });
         var free = await New(new { taskType = 1, status = 3 });
         var group = await New(new { taskType = 2, status = 3 });
-        var (w1, w2) = (new WorkResult { WorkTaskResultId = group, ExecutorId = Guid.Empty }, new WorkResult { WorkTaskResultId = group, ExecutorId = U2 });
-        await Add(w1, w2, new WorkResult { WorkTaskResultId = free });
+        var (w1, w2, w3) = (new WorkResult { WorkTaskResultId = group, ExecutorId = Guid.Empty }, new WorkResult { WorkTaskResultId = group, ExecutorId = U2 }, new WorkResult { WorkTaskResultId = group });
+        await Add(w1, w2, w3, new WorkResult { WorkTaskResultId = free });
         object In(Guid r, Guid u) => new { input = new { workTaskResultId = r, executorId = u, executorName = "张三", teamWorkerId = Me, teamWorkerName = "T" } };
 
         Assert.Equal("该任务当前无法参与！", await No("participate", In(started, Me)));
@@ -145,7 +145,7 @@ public class WorkTaskResultTests : IClassFixture<SopWorkHost>
         await Call("grab", In(group, Me));
         r = await Call("get", new { id = group });
         Assert.Equal(Me, r.GetProperty("executors").EnumerateArray().Single().GetProperty("executorId").GetGuid());
-        Assert.Equal([Me, U2], new[] { w1.Id, w2.Id }.Select(w => r.GetProperty("works").EnumerateArray().Single(x => x.Id() == w).GetProperty("executorId").GetGuid()));
+        Assert.Equal([Me, U2, Me], new[] { w1.Id, w2.Id, w3.Id }.Select(w => r.GetProperty("works").EnumerateArray().Single(x => x.Id() == w).GetProperty("executorId").GetGuid()));
         Assert.Equal("该任务已经开始，无法领取！", await No("grab", In(group, U2)));
     }
 
@@ -256,5 +256,7 @@ public class WorkTaskResultTests : IClassFixture<SopWorkHost>
         Assert.Equal("A32", (await Call("get-work-task", new { id })).GetProperty("assignedPersonName").GetString());
         await _client.CallAsync("work-task/update", new { id, input = new { assignedPersonName = "B32" } });
         Assert.Equal("B32", (await Call("get-work-task", new { id })).GetProperty("assignedPersonName").GetString());
+        await _client.CallAsync("work-task/delete", new { id });
+        Assert.Equal(JsonValueKind.Null, (await Call("get-work-task", new { id })).ValueKind);
     }
 }

@@ -73,7 +73,7 @@ public class SyncAlertConfigurationHelper : ISyncAlertConfigurationHelper, ITran
 
             foreach (var sourceAlertConfiguration in sourceAlertConfigurations)
             {
-                var sourceAlertConfigurationReceiveItem = sourceAlertConfiguration.AlertConfigurationReceives.First();
+                var sourceAlertConfigurationReceiveItem = sourceAlertConfiguration.AlertConfigurationReceives.FirstOrDefault();
 
                 var selectAlertConfiguration=alertConfigurations.FirstOrDefault(x => x.Name == sourceAlertConfiguration.Name);
 
@@ -100,7 +100,7 @@ public class SyncAlertConfigurationHelper : ISyncAlertConfigurationHelper, ITran
                     AlertFieldKey = sourceAlertConfiguration.AlertFieldKey,
                     AlertValue = sourceAlertConfiguration.AlertValue,
                     ExtraProperties = sourceAlertConfiguration.ExtraProperties,
-                    AlertConfigurationReceives = new List<AlertConfigurationReceiveInput>
+                    AlertConfigurationReceives = sourceAlertConfigurationReceiveItem == null ? new List<AlertConfigurationReceiveInput>() : new List<AlertConfigurationReceiveInput>
                     {
                         new AlertConfigurationReceiveInput
                         {

@@ -126,6 +126,7 @@ public static class EntityExtension
         item.Remark = null;
         item.ExtraProperties = patrolItem.ExtraProperties;
         item.ActionType = null;
+        item.SetUnit(null, null);
         if (patrolItem.DataType == ExtendPropertyDataTypes.Number ||
              patrolItem.DataType == ExtendPropertyDataTypes.Enum)
         {

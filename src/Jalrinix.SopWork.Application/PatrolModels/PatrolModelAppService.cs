@@ -195,7 +195,7 @@ namespace Jalrinix.SopWork.PatrolModels
             var source = await Repository.GetAsync(dto.SourceId);
             //所有数据
             var items = (await Repository.GetQueryableAsync()).OrderBy(s => s.SortNum).ToList();
-            items.RemoveAll(x => x.Id == dto.SourceId);
+            if (dto.Position != 0) items.RemoveAll(x => x.Id == dto.SourceId);
             if (dto.Position != 0)
             {
                 items.Insert(items.IndexOf(target) + (dto.Position > 0 ? 1 : 0), source);

@@ -174,7 +174,7 @@ public class PatrolModelItemAppService :
             .Where(x => x.PatrolModelId == id)
             .OrderBy(x => x.SortNum)
             .ToList();
-        list.RemoveAll(x => x.Id == dto.SourceId);
+        if (dto.Position != 0) list.RemoveAll(x => x.Id == dto.SourceId);
         //根据相对位置插入或者追加数据
         if (dto.Position != 0)
         {

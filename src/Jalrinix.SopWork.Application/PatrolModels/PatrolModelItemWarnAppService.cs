@@ -89,7 +89,7 @@ namespace Jalrinix.SopWork.PatrolModels
 
             var build = (await Repository.GetQueryableAsync()).Where(x => x.PatrolModelItemId == id).OrderBy(x => x.SortNum);
             var list = build.ToList();
-            list.RemoveAll(x => x.Id == dto.SourceId);
+            if (dto.Position != 0) list.RemoveAll(x => x.Id == dto.SourceId);
             if (dto.Position != 0)
             {
                 list.Insert(list.IndexOf(target) + (dto.Position > 0 ? 1 : 0), source);

@@ -151,7 +151,7 @@ public partial class WorkFlowAppService
                             workItem.IsNeedExecute(isNeedExecute);
 
                             // 获取对应该巡检项的告警配置deviceId相同
-                            var filterAlertConfigurations = alertConfigurations.Items.Where(x => x.Expression.Contains(item.FieldName ?? "")).ToList();
+                            var filterAlertConfigurations = alertConfigurations.Items.Where(x => !string.IsNullOrEmpty(item.FieldName) && x.Expression.Contains(item.FieldName)).ToList();
                             // 创建告警配置
                             foreach (var alertConfiguration in filterAlertConfigurations)
                             {
@@ -279,7 +279,7 @@ public partial class WorkFlowAppService
         // 新增
         if (work == null)
         {
-            var model = await _patrolModelRepository.GetAsync(dto.ModelId!.Value, true);
+            var model = dto.ModelId.HasValue ? await _patrolModelRepository.GetAsync(dto.ModelId.Value, true) : null;
 
             work = new Work(GuidGenerator.Create(), CurrentTenant.Id, dto.WorkFlowId, dto.WorkFlowPointId, dto.WorkCode,
                 dto.WorkName, dto.Description, dto.SortNum, dto.Remark, dto.UnlockType);
@@ -298,7 +298,7 @@ public partial class WorkFlowAppService
                 workItem.Update(item);
 
                 // 补充预警数据
-                var modelItem = model.Items.FirstOrDefault(x => x.ItemId == item.ItemId);
+                var modelItem = model?.Items.FirstOrDefault(x => x.ItemId == item.ItemId);
                 if (modelItem?.Warns != null && modelItem.Warns.Count > 0)
                 {
                     workItem.Warns = modelItem.Warns.Select(x => new WorkItemWarn(GuidGenerator.Create())

@@ -75,7 +75,7 @@ namespace Jalrinix.SopWork.WorkFlows
 			}
 			if (work == null)
 			{
-				PatrolModel patrolModel = await _patrolModelRepository.GetAsync(dto.ModelId.Value, true, default(CancellationToken)).ConfigureAwait(false);
+				PatrolModel patrolModel = dto.ModelId.HasValue ? await _patrolModelRepository.GetAsync(dto.ModelId.Value, true, default(CancellationToken)).ConfigureAwait(false) : null;
 				work = new Work(base.GuidGenerator.Create(), base.CurrentTenant.Id, dto.WorkFlowId, dto.WorkFlowPointId, dto.WorkCode, dto.WorkName, dto.Description, dto.SortNum, dto.Remark, dto.UnlockType);
 				work.SetStatus(dto.StatusGroupId, default(int?));
 				work.SetModel(dto.ModelType, dto.ModelId);
@@ -90,7 +90,7 @@ namespace Jalrinix.SopWork.WorkFlows
 						ItemId = item2.ItemId
 					};
 					workItem2.Update(item2);
-					PatrolModelItem patrolModelItem = patrolModel.Items.FirstOrDefault((PatrolModelItem x) => x.ItemId == item2.ItemId);
+					PatrolModelItem patrolModelItem = patrolModel?.Items.FirstOrDefault((PatrolModelItem x) => x.ItemId == item2.ItemId);
 					if (patrolModelItem?.Warns != null && patrolModelItem.Warns.Count > 0)
 					{
 						workItem2.Warns = patrolModelItem.Warns.Select(delegate(PatrolModelItemWarn x)

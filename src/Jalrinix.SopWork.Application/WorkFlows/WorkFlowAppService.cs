@@ -236,7 +236,7 @@ public partial class WorkFlowAppService : CrudAppService<WorkFlow, WorkFlowDto, 
                 workItem.IsNeedExecute(isNeedExecute);
 
                 //调整条件报警
-                var alertConfigurationList = alertConfigurations.Items.Where(x => x.Expression.Contains(item.FieldName ?? "")).ToList();
+                var alertConfigurationList = alertConfigurations.Items.Where(x => !string.IsNullOrEmpty(item.FieldName) && x.Expression.Contains(item.FieldName)).ToList();
                 foreach (var alertConfig in alertConfigurationList)
                 {
                     var createUpdateAlertConfigurationReceiveDtos = new List<CreateUpdateAlertConfigurationReceiveDto>();

@@ -150,7 +150,7 @@ namespace Jalrinix.SopWork.WorkFlows
             var source = await Repository.GetAsync(dto.SourceId);
             var points = (await Repository.GetQueryableAsync()).Where(x => x.WorkFlowId == id).OrderBy(x => x.SortNum).ToList();
             //移除元素
-            points.RemoveAll(x => x.Id == dto.SourceId);
+            if (dto.Position != 0) points.RemoveAll(x => x.Id == dto.SourceId);
             if (dto.Position != 0)
             {
                 //先添加元素

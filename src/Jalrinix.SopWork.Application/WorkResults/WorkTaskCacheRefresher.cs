@@ -25,6 +25,7 @@ public class WorkTaskCacheRefresher : ILocalEventHandler<EntityChangedEventData<
     public virtual async Task HandleEventAsync(EntityChangedEventData<WorkTask> eventData)
     {
         await WorkTaskCache.RemoveAsync(eventData.Entity.Id.ToString()).ConfigureAwait(false);
+        if (eventData is EntityDeletedEventData<WorkTask>) return;
         await SetWorkTaskAsync(eventData.Entity).ConfigureAwait(false);
     }
 

@@ -23,7 +23,7 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
     {
         var deptIds = await GetOrgIdsAsync(input);
 
-        var (executorId, _, groupIds, statusList) = await CheckAsync(input);
+        var (executorId, canExecutorId, groupIds, statusList) = await CheckAsync(input);
 
         // 获取状态数组
         var status = statusList?.Select(x => (int)x).ToList();
@@ -41,6 +41,7 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
             input.WorkFlowId,
             deptIds,
             userIdList,
+            canExecutorId,
             input.PlanBeginTime,
             input.PlanEndTime,
             input.BeginTime,
@@ -62,6 +63,7 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
             input.WorkFlowId,
             deptIds,
             userIdList,
+            canExecutorId,
             input.PlanBeginTime,
             input.PlanEndTime,
             input.BeginTime,
@@ -146,7 +148,7 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
                 workTaskResult.Executors.Add(executor);
             }
 
-            foreach (var item in workTaskResult.Works.Where(x => x.ExecutorId == Guid.Empty || x.ExecutorId == input.ExecutorId))
+            foreach (var item in workTaskResult.Works.Where(x => x.ExecutorId == null || x.ExecutorId == Guid.Empty || x.ExecutorId == input.ExecutorId))
             {
                 if (item.ExecutorId != null && item.ExecutorId != Guid.Empty && item.ExecutorId != input.ExecutorId)
                     throw new UserFriendlyException("该任务已被认领，请刷新后重试！");

@@ -6,11 +6,11 @@ namespace Jalrinix.SopWork.WorkResults;
 public interface IWorkTaskResultDapperRepository
 {
     Task<List<WorkTaskResult>> GetListForAuditListAsync(string? keyWords, string? businessType, Guid? workFlowId, List<Guid> orgIds,
-        List<Guid> userIds, DateTime? planBeginTime, DateTime? planEndTime, DateTime? beginTime, DateTime? endTime, bool? isAbnormal,
+        List<Guid> userIds, Guid? canExecutorId, DateTime? planBeginTime, DateTime? planEndTime, DateTime? beginTime, DateTime? endTime, bool? isAbnormal,
         bool? isMissing, bool? isDeferred, List<int>? statuses, List<Guid>? ids, bool includeDetails, string? sorting, int skipCount,
         int maxResultCount);
 
     Task<int> GetCountForAuditListAsync(string? keyWords, string? businessType, Guid? workFlowId, List<Guid> orgIds, List<Guid> userIds,
-        DateTime? planBeginTime, DateTime? planEndTime, DateTime? beginTime, DateTime? endTime, bool? isAbnormal, bool? isMissing,
+        Guid? canExecutorId, DateTime? planBeginTime, DateTime? planEndTime, DateTime? beginTime, DateTime? endTime, bool? isAbnormal, bool? isMissing,
         bool? isDeferred, List<int>? statuses, List<Guid>? ids);
 }

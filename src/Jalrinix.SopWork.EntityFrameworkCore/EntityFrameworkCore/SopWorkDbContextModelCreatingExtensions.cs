@@ -20,6 +20,6 @@ public static class SopWorkDbContextModelCreatingExtensions
             v => System.Text.Json.JsonSerializer.Deserialize<List<Jalrinix.AlertConfig.Configurations.Dtos.AlertConfigurationDataDto>>(v, (System.Text.Json.JsonSerializerOptions?)null) ?? new(),
             new Microsoft.EntityFrameworkCore.ChangeTracking.ValueComparer<List<Jalrinix.AlertConfig.Configurations.Dtos.AlertConfigurationDataDto>>(
                 (a, b) => System.Text.Json.JsonSerializer.Serialize(a, (System.Text.Json.JsonSerializerOptions?)null) == System.Text.Json.JsonSerializer.Serialize(b, (System.Text.Json.JsonSerializerOptions?)null),
-                v => v.Count, v => v.ToList()));
+                v => v.Count, v => System.Text.Json.JsonSerializer.Deserialize<List<Jalrinix.AlertConfig.Configurations.Dtos.AlertConfigurationDataDto>>(System.Text.Json.JsonSerializer.Serialize(v, (System.Text.Json.JsonSerializerOptions?)null), (System.Text.Json.JsonSerializerOptions?)null)!));
     }
 }

@@ -30,11 +30,11 @@ public class WorkTaskResultDapperRepository : IWorkTaskResultDapperRepository, I
     }
 
     public async Task<List<WorkTaskResult>> GetListForAuditListAsync(string? keyWords, string? businessType, Guid? workFlowId, List<Guid> orgIds,
-        List<Guid> userIds, DateTime? planBeginTime, DateTime? planEndTime, DateTime? beginTime, DateTime? endTime, bool? isAbnormal,
+        List<Guid> userIds, Guid? canExecutorId, DateTime? planBeginTime, DateTime? planEndTime, DateTime? beginTime, DateTime? endTime, bool? isAbnormal,
         bool? isMissing, bool? isDeferred, List<int>? statuses, List<Guid>? ids, bool includeDetails, string? sorting, int skipCount,
         int maxResultCount)
     {
-        var (where, parameters) = BuildWhere(keyWords, businessType, workFlowId, orgIds, userIds, planBeginTime, planEndTime, beginTime, endTime,
+        var (where, parameters) = BuildWhere(keyWords, businessType, workFlowId, orgIds, userIds, canExecutorId, planBeginTime, planEndTime, beginTime, endTime,
             isAbnormal, isMissing, isDeferred, statuses, ids);
         parameters.Add("take", maxResultCount);
         parameters.Add("skip", skipCount);
@@ -47,10 +47,10 @@ public class WorkTaskResultDapperRepository : IWorkTaskResultDapperRepository, I
     }
 
     public async Task<int> GetCountForAuditListAsync(string? keyWords, string? businessType, Guid? workFlowId, List<Guid> orgIds, List<Guid> userIds,
-        DateTime? planBeginTime, DateTime? planEndTime, DateTime? beginTime, DateTime? endTime, bool? isAbnormal, bool? isMissing,
+        Guid? canExecutorId, DateTime? planBeginTime, DateTime? planEndTime, DateTime? beginTime, DateTime? endTime, bool? isAbnormal, bool? isMissing,
         bool? isDeferred, List<int>? statuses, List<Guid>? ids)
     {
-        var (where, parameters) = BuildWhere(keyWords, businessType, workFlowId, orgIds, userIds, planBeginTime, planEndTime, beginTime, endTime,
+        var (where, parameters) = BuildWhere(keyWords, businessType, workFlowId, orgIds, userIds, canExecutorId, planBeginTime, planEndTime, beginTime, endTime,
             isAbnormal, isMissing, isDeferred, statuses, ids);
         return (await QueryAsync<int>($"SELECT COUNT(*) {where}", parameters)).Single();
     }
@@ -63,7 +63,7 @@ public class WorkTaskResultDapperRepository : IWorkTaskResultDapperRepository, I
     }
 
     private (string where, DynamicParameters parameters) BuildWhere(string? keyWords, string? businessType, Guid? workFlowId, List<Guid> orgIds,
-        List<Guid> userIds, DateTime? planBeginTime, DateTime? planEndTime, DateTime? beginTime, DateTime? endTime, bool? isAbnormal,
+        List<Guid> userIds, Guid? canExecutorId, DateTime? planBeginTime, DateTime? planEndTime, DateTime? beginTime, DateTime? endTime, bool? isAbnormal,
         bool? isMissing, bool? isDeferred, List<int>? statuses, List<Guid>? ids)
     {
         var sql = new StringBuilder($"FROM {nameof(WorkTaskResult)} r WHERE r.IsDeleted = 0");
@@ -85,6 +85,9 @@ public class WorkTaskResultDapperRepository : IWorkTaskResultDapperRepository, I
         if (userIds is { Count: > 0 })
             Add($"EXISTS (SELECT 1 FROM {nameof(WorkExecutor)} e WHERE e.WorkTaskResultId = r.Id AND e.ExecutorId IN @userIds)", "userIds",
                 userIds.Select(ToDb).ToList());
+        if (canExecutorId.HasValue)
+            Add($"NOT EXISTS (SELECT 1 FROM {nameof(WorkExecutor)} e WHERE e.WorkTaskResultId = r.Id AND e.ExecutorId = @canExecutorId)", "canExecutorId",
+                ToDb(canExecutorId.Value));
         if (planBeginTime.HasValue) Add("r.PlanBeginTime >= @planBeginTime", "planBeginTime", planBeginTime);
         if (planEndTime.HasValue) Add("r.PlanEndTime <= @planEndTime", "planEndTime", planEndTime);
         if (beginTime.HasValue) Add("r.ActualStartTime >= @beginTime", "beginTime", beginTime);
