@@ -14,6 +14,6 @@ namespace Jalrinix.SopWork.AlertConfigurations
         /// </summary>
         /// <param name="sourceGroupName">源分组名称</param>
         /// <param name="items">目标告警分组集合</param>
-        Task SyncAlertCinfigurationAsync(string sourceGroupName, List<SyncAlertGroupDto> items);
+        Task SyncAlertConfigurationAsync(string sourceGroupName, List<SyncAlertGroupDto> items);
     }
 }

@@ -19,7 +19,7 @@ public class SyncAlertConfigurationHelper : ISyncAlertConfigurationHelper, ITran
         _alertConfigurationAppService = alertConfigurationAppService;
     }
 
-    public async Task SyncAlertCinfigurationAsync(string sourceGroupName, List<SyncAlertGroupDto> items)
+    public async Task SyncAlertConfigurationAsync(string sourceGroupName, List<SyncAlertGroupDto> items)
     {
         if (items.IsNullOrEmpty()) return;
 

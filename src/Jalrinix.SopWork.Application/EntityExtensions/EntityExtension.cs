@@ -162,7 +162,7 @@ public static class EntityExtension
         item.IsNeedExecute(patrolItem.IsExecute);
     }
 
-    public static void Update(this WorkItem item, CreateWrokItemDto patrolItem)
+    public static void Update(this WorkItem item, CreateWorkItemDto patrolItem)
     {
         item.ItemCode = patrolItem.ItemCode;
         item.ItemName = patrolItem.ItemName;

@@ -59,9 +59,9 @@ namespace Jalrinix.SopWork.PatrolItems
         {
             var item = await base.MapToEntityAsync(input);
 
-            item.ItemCode = await getMaxCode();
+            item.ItemCode = await GetMaxCode();
             if (!item.SortNum.HasValue)
-                item.SortNum = await getMaxSort();
+                item.SortNum = await GetMaxSort();
             return item;
         }
 
@@ -121,7 +121,7 @@ namespace Jalrinix.SopWork.PatrolItems
         /// <summary>
         /// 获取当日最大
         /// </summary>
-        private async Task<string> getMaxCode(string title = "ITEM")
+        private async Task<string> GetMaxCode(string title = "ITEM")
         {
             var code = $"{title}-{DateTime.Now.ToString("yyMMdd")}";
             using var softDeleteFilter = SoftDeleteDataFilter.Disable();
@@ -133,7 +133,7 @@ namespace Jalrinix.SopWork.PatrolItems
         /// <summary>
         /// 获取最大排序
         /// </summary>
-        private async Task<int?> getMaxSort()
+        private async Task<int?> GetMaxSort()
         {
             var maxSort = (await Repository.GetQueryableAsync()).Max(s => s.SortNum);
             if (maxSort == null)
@@ -171,7 +171,7 @@ namespace Jalrinix.SopWork.PatrolItems
                     modelItems.ForEach(x => x.Update(patrolItem));
                     await _patrolModelItemRepository.UpdateManyAsync(modelItems, true);
 
-                    await _syncAlertConfigurationHelper.SyncAlertCinfigurationAsync(patrolItem.Id.ToString(), modelItems.Select(x => new SyncAlertGroupDto()
+                    await _syncAlertConfigurationHelper.SyncAlertConfigurationAsync(patrolItem.Id.ToString(), modelItems.Select(x => new SyncAlertGroupDto()
                     {
                         GroupName = x.Id.ToString(),
                         GroupDisplayName = x.ItemName,
@@ -188,7 +188,7 @@ namespace Jalrinix.SopWork.PatrolItems
                     workItems.ForEach(w => w.Update(patrolItem));
                     await _workItemRepository.UpdateManyAsync(workItems, false);
 
-                    await _syncAlertConfigurationHelper.SyncAlertCinfigurationAsync(patrolItem.Id.ToString(), workItems.Select(x => new SyncAlertGroupDto()
+                    await _syncAlertConfigurationHelper.SyncAlertConfigurationAsync(patrolItem.Id.ToString(), workItems.Select(x => new SyncAlertGroupDto()
                     {
                         GroupName = x.Id.ToString(),
                         GroupDisplayName = x.ItemName,
@@ -207,7 +207,7 @@ namespace Jalrinix.SopWork.PatrolItems
                 var patrolItem = await _patrolItemRepository.GetAsync(item.ItemId);
                 item.Update(patrolItem);
                 await _patrolModelItemRepository.UpdateAsync(item, true);
-                await _syncAlertConfigurationHelper.SyncAlertCinfigurationAsync(patrolItem.Id.ToString(), new List<SyncAlertGroupDto>
+                await _syncAlertConfigurationHelper.SyncAlertConfigurationAsync(patrolItem.Id.ToString(), new List<SyncAlertGroupDto>
                 {
                     new SyncAlertGroupDto()
                     {

@@ -164,7 +164,7 @@ namespace Jalrinix.SopWork.PatrolModels
                     item.Update(patrolItem);
                     patrolModel.Items.Add(item);
                     //同步预警设置中告警条件值域
-                    await _syncAlertConfigurationHelper.SyncAlertCinfigurationAsync(patrolItem.Id.ToString(), new List<SyncAlertGroupDto>()
+                    await _syncAlertConfigurationHelper.SyncAlertConfigurationAsync(patrolItem.Id.ToString(), new List<SyncAlertGroupDto>()
                     {
                         new SyncAlertGroupDto()
                         {

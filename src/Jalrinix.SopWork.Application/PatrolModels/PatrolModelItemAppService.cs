@@ -178,8 +178,8 @@ public class PatrolModelItemAppService :
         //根据相对位置插入或者追加数据
         if (dto.Position != 0)
         {
-            var locat = list.IndexOf(target) + (dto.Position > 0 ? 1 : 0);
-            list.Insert(locat, source);
+            var index = list.IndexOf(target) + (dto.Position > 0 ? 1 : 0);
+            list.Insert(index, source);
         }
 
         for (var i = 0; i < list.Count; i++)

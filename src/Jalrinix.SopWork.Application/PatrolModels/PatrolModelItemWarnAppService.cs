@@ -37,8 +37,8 @@ namespace Jalrinix.SopWork.PatrolModels
             var target = await base.MapToEntityAsync(input);
             if (target.SortNum == null)
             {
-                var model = await GetMaxSort(target.PatrolModelItemId);
-                target.SortNum = model;
+                var sortNum = await GetMaxSort(target.PatrolModelItemId);
+                target.SortNum = sortNum;
             }
             return target;
         }
@@ -77,9 +77,9 @@ namespace Jalrinix.SopWork.PatrolModels
 
         private async Task<int?> GetMaxSort(Guid id)
         {
-            var model = (await Repository.GetQueryableAsync()).Where(s => s.PatrolModelItemId == id).Max(s => s.SortNum);
+            var maxSortNum = (await Repository.GetQueryableAsync()).Where(s => s.PatrolModelItemId == id).Max(s => s.SortNum);
 
-            return model == null ? 0 : model + 1;
+            return maxSortNum == null ? 0 : maxSortNum + 1;
         }
 
         public async Task UpdateBatchSortAsync(Guid id, UpdateBatchSortDto dto)

@@ -65,7 +65,7 @@ namespace Jalrinix.SopWork.WorkFlows
 
                         work.Items.Add(workItem);
 
-                        await _syncAlertConfigurationHelper.SyncAlertCinfigurationAsync(item.Id.ToString(), new List<SyncAlertGroupDto>()
+                        await _syncAlertConfigurationHelper.SyncAlertConfigurationAsync(item.Id.ToString(), new List<SyncAlertGroupDto>()
                         {
                             new SyncAlertGroupDto()
                             {

@@ -64,7 +64,7 @@ public partial class WorkFlowAppService
                     work.Items.Add(workItem);
 
                     // 同步告警配置
-                    await _syncAlertConfigurationHelper.SyncAlertCinfigurationAsync(modelItem.Id.ToString(),
+                    await _syncAlertConfigurationHelper.SyncAlertConfigurationAsync(modelItem.Id.ToString(),
                         new List<SyncAlertGroupDto>()
                         {
                             // workItem.Id修改为创建告警组的时候GroupName不为ItemId
@@ -155,10 +155,10 @@ public partial class WorkFlowAppService
                             // 创建告警配置
                             foreach (var alertConfiguration in filterAlertConfigurations)
                             {
-                                var CreateUpdateAlertConfigurationReceives = new List<CreateUpdateAlertConfigurationReceiveDto>();
+                                var createUpdateAlertConfigurationReceives = new List<CreateUpdateAlertConfigurationReceiveDto>();
                                 foreach (var alertConfigurationReceive in alertConfiguration.AlertConfigurationReceives)
                                 {
-                                    CreateUpdateAlertConfigurationReceives.Add(new CreateUpdateAlertConfigurationReceiveDto()
+                                    createUpdateAlertConfigurationReceives.Add(new CreateUpdateAlertConfigurationReceiveDto()
                                     {
                                         Id = null,
                                         IgnoreTag = alertConfigurationReceive.IgnoreTag,
@@ -195,7 +195,7 @@ public partial class WorkFlowAppService
                                         AlertField = alertConfiguration.AlertField,
                                         AlertFieldKey = alertConfiguration.AlertFieldKey,
                                         AlertValue = alertConfiguration.AlertValue,
-                                        AlertConfigurationReceives = CreateUpdateAlertConfigurationReceives
+                                        AlertConfigurationReceives = createUpdateAlertConfigurationReceives
                                     },
                                     AlertGroupFields = new List<CreateUpdateAlertGroupFieldDto>()
                                         {

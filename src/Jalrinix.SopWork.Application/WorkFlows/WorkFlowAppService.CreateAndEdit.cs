@@ -82,23 +82,23 @@ namespace Jalrinix.SopWork.WorkFlows
                     newWork.SetObjectInstance(createWorkDto.ObjectInstanceId, createWorkDto.ObjectInstanceCode, createWorkDto.ObjectInstanceName);
                     newWorks.Add(newWork);
 
-                    foreach (var createWrokItemDto in createWorkDto.WrokItems)
+                    foreach (var createWorkItemDto in createWorkDto.WrokItems)
                     {
-                        var newWrokItem = new Works.WorkItem(GuidGenerator.Create())
+                        var newWorkItem = new Works.WorkItem(GuidGenerator.Create())
                         {
                             TenantId = CurrentTenant.Id,
                             WorkId = newWork.Id,
-                            ItemId = createWrokItemDto.ItemId
+                            ItemId = createWorkItemDto.ItemId
                         };
-                        newWrokItem.Update(createWrokItemDto);
-                        newWorkItems.Add(newWrokItem);
+                        newWorkItem.Update(createWorkItemDto);
+                        newWorkItems.Add(newWorkItem);
 
-                        foreach (var createWorkItemWarnDto in createWrokItemDto.WorkItemWarns)
+                        foreach (var createWorkItemWarnDto in createWorkItemDto.WorkItemWarns)
                         {
                             var newWorkItemWarn = new Works.WorkItemWarn(
                                 GuidGenerator.Create(),
                                 CurrentTenant.Id,
-                                newWrokItem.Id,
+                                newWorkItem.Id,
                                 createWorkItemWarnDto.WarnName,
                                 createWorkItemWarnDto.WarnLevel,
                                 createWorkItemWarnDto.Expression,

@@ -132,13 +132,13 @@ namespace Jalrinix.SopWork.WorkFlows
 
             workFlow = await Repository.GetAsync(workFlow.Id, includeDetails: true);
 
-            var dto1 = await MapToGetListOutputDtoAsync(workFlow);
+            var workFlowDto = await MapToGetListOutputDtoAsync(workFlow);
             if (input.IsPublishSnapshot)
             {
-                dto1 = await PublishSnapshotAsync(dto1);
+                workFlowDto = await PublishSnapshotAsync(workFlowDto);
             }
 
-            return dto1;
+            return workFlowDto;
         }
 
         async Task<WorkFlowDto> PublishSnapshotAsync(WorkFlowDto workFlowDto)
@@ -190,9 +190,9 @@ namespace Jalrinix.SopWork.WorkFlows
 
             var dto = await MapToGetListOutputDtoAsync(workFlow);
 
-            var dto1 = await PublishSnapshotAsync(dto);
+            var publishedDto = await PublishSnapshotAsync(dto);
 
-            workFlow.CurrentVersion = dto1.CurrentVersion;
+            workFlow.CurrentVersion = publishedDto.CurrentVersion;
 
             await Repository.UpdateAsync(workFlow);
         }

@@ -166,7 +166,7 @@ public partial class WorkFlowAppService : CrudAppService<WorkFlow, WorkFlowDto, 
                 workItem.Update(modelItem);
                 workItems.Add(workItem);
                 //生成报警配置
-                await _syncAlertConfigurationHelper.SyncAlertCinfigurationAsync(modelItem.Id.ToString(), new List<SyncAlertGroupDto> {
+                await _syncAlertConfigurationHelper.SyncAlertConfigurationAsync(modelItem.Id.ToString(), new List<SyncAlertGroupDto> {
                     new SyncAlertGroupDto{
                         GroupName = workItem.Id.ToString(),
                         GroupDisplayName =workItem.ItemName,

@@ -51,8 +51,8 @@ public class WorkExecutorAppService : CrudAppService<WorkExecutor, WorkExecutorD
 		}
 
 		//查询是否已经在user 是否已经加入执行
-		var IQueryable = await _workExecutorRepository.GetQueryableAsync();
-		var query = IQueryable
+		var queryable = await _workExecutorRepository.GetQueryableAsync();
+		var query = queryable
 						.Where(x => x.WorkTaskResultId == input.WorkTaskResultId && x.ExecutorId == input.ExecutorId)
 						.ToList();
 

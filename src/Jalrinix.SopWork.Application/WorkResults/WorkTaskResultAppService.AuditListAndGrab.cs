@@ -35,7 +35,7 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
             userIdList.Add(executorId.Value);
         }
 
-        var workTaskResult = await _workTaskResultDapperRepository.GetListForAuditListAsync(
+        var workTaskResults = await _workTaskResultDapperRepository.GetListForAuditListAsync(
             input.KeyWords,
             input.BusinessType,
             input.WorkFlowId,
@@ -75,7 +75,7 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
             groupIds
         );
 
-        var list = await MapToGetListOutputDtosAsync(workTaskResult);
+        var list = await MapToGetListOutputDtosAsync(workTaskResults);
         return new PagedResultDto<WorkTaskResultDto>(totalCount, list);
     }
 
@@ -87,9 +87,9 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
     /// <returns></returns>
     public async Task<List<WorkExecutorDto>> GetExecutorAsync(Guid workTaskResultId)
     {
-        var workTaskResults = await _workExecutorRepository.GetListAsync(x => x.WorkTaskResultId == workTaskResultId);
+        var workExecutors = await _workExecutorRepository.GetListAsync(x => x.WorkTaskResultId == workTaskResultId);
 
-        return ObjectMapper.Map<List<WorkExecutor>, List<WorkExecutorDto>>(workTaskResults);
+        return ObjectMapper.Map<List<WorkExecutor>, List<WorkExecutorDto>>(workExecutors);
     }
 
     /// <summary>

@@ -29,16 +29,16 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
     /// 获取当前用户，我执行、我参与、我审核的结果数据权限
     /// </summary>
     /// <returns></returns>
-    private async Task<(Guid? executorId, Guid? auditor, List<Guid> ids, List<WorkResultStatus> satsuses)> GetMeWorkDataPolicyAsync(GetWorkTaskResultDto input)
+    private async Task<(Guid? executorId, Guid? auditor, List<Guid> ids, List<WorkResultStatus> statuses)> GetMeWorkDataPolicyAsync(GetWorkTaskResultDto input)
     {
         List<Guid>? ids = null;
         Guid? executorId = input.ExecUserId;
         Guid? auditor = null;
-        var statues = input.Statuses;
-        if (input.Status != null) statues.Add(input.Status.Value);
+        var statuses = input.Statuses;
+        if (input.Status != null) statuses.Add(input.Status.Value);
         if (!input.FlowableBusinessType.IsNullOrWhiteSpace() && input.Auditor != null)
         {
-            statues.Clear();
+            statuses.Clear();
             ids = await _processInstanceAppService.GetAuditingBusinessIdListAsync(new Jalrinix.AbpFlowable.ProcessInstances.Dtos.GetAuditingProcessInstanceListDto
             {
                 BusinessType = input.FlowableBusinessType,
@@ -46,25 +46,25 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
             }).ConfigureAwait(false);
             // 如果当前用户是审核人，则获取当前业务类型下等待审核的业务id
             //权限控制审核
-            statues.Add(WorkResultStatus.WaitReview);
+            statuses.Add(WorkResultStatus.WaitReview);
         }
         if (input.IsReceive != null && input.IsReceive.Value)
         {
-            statues.Clear();
+            statuses.Clear();
             ids = null;
             executorId = CurrentUser.Id;
-            statues.Add(WorkResultStatus.Excuting);
-            statues.Add(WorkResultStatus.WaitSubmit);
+            statuses.Add(WorkResultStatus.Executing);
+            statuses.Add(WorkResultStatus.WaitSubmit);
         }
         if (input.IsReceive != null && input.IsReceive.Value == false)
         {
-            statues.Clear();
+            statuses.Clear();
             ids = null;
             auditor = CurrentUser.Id;
-            statues.Add(WorkResultStatus.Excuting);
-            statues.Add(WorkResultStatus.WaitSubmit);
+            statuses.Add(WorkResultStatus.Executing);
+            statuses.Add(WorkResultStatus.WaitSubmit);
         }
-        statues = statues.Distinct().ToList();
-        return (executorId, auditor, ids, statues);
+        statuses = statuses.Distinct().ToList();
+        return (executorId, auditor, ids, statuses);
     }
 }

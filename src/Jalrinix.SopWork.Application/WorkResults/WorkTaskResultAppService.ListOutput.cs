@@ -36,13 +36,13 @@ public partial class WorkTaskResultAppService : CrudAppService<
     {
         var dtos = await base.MapToGetListOutputDtosAsync(entities);
         var statListModels = await _workTaskResultManager.GetStatsForListAsync(entities.Select(x => x.Id));
-        var baseDatasForDeviceState = await GetbaseDataOfDeviceStates();
+        var baseDatasForDeviceState = await GetBaseDataOfDeviceStatesAsync();
 
         foreach (var dto in dtos)
         {
-            var wsDto = statListModels.FirstOrDefault(x => x.WorkTaskResultId == dto.Id);
-            dto.WorksCount = wsDto?.WorksCount ?? 0;
-            dto.StopDeviceCount = wsDto?.StopDeviceCount ?? 0;
+            var statListModel = statListModels.FirstOrDefault(x => x.WorkTaskResultId == dto.Id);
+            dto.WorksCount = statListModel?.WorksCount ?? 0;
+            dto.StopDeviceCount = statListModel?.StopDeviceCount ?? 0;
             await SetOutputDtoForGetListAsync(dto, baseDatasForDeviceState);
         }
 

@@ -90,7 +90,7 @@ namespace Jalrinix.SopWork.WorkResults
             var orgIds = await GetOrgIdsAsync(input).ConfigureAwait(false);
 
             var (executorId, canExecutorId, ids, statuses) = await CheckAsync(input).ConfigureAwait(false);
-            var status_int = statuses?.Select(x => (int)x).ToList();
+            var statusValues = statuses?.Select(x => (int)x).ToList();
             List<Guid> userIds = new List<Guid>();
             if (executorId.HasValue) { userIds.Add(executorId.Value); }
             //查询数据
@@ -108,7 +108,7 @@ namespace Jalrinix.SopWork.WorkResults
                 input.IsAbnormal,
                 input.IsMissing,
                 input.IsDeferred,
-                status_int,
+                statusValues,
                 ids,
                 input.IncludeDetails,
                 input.Sorting, input.SkipCount, input.MaxResultCount).ConfigureAwait(false);
@@ -127,7 +127,7 @@ namespace Jalrinix.SopWork.WorkResults
                 input.IsAbnormal,
                 input.IsMissing,
                 input.IsDeferred,
-                status_int,
+                statusValues,
                 ids
                 ).ConfigureAwait(false);
             var dtos = await MapToGetListOutputDtosAsync(list).ConfigureAwait(false);

@@ -96,7 +96,7 @@ namespace Jalrinix.SopWork.WorkResults
                         throw new UserFriendlyException("工单记录不存在，无法创建!");
                     }
 
-                    var newWorkResult = new WorkTaskResult(submitWorkTaskResult.TaskRecordId,
+                    var newWorkTaskResult = new WorkTaskResult(submitWorkTaskResult.TaskRecordId,
                             workTask.ActualStartTime,
                             workTask.ActualCompleteTime ?? default,
                             workTask.RootTaskType,
@@ -113,31 +113,31 @@ namespace Jalrinix.SopWork.WorkResults
                     {
                         foreach (var submitWorkResult in submitWorkTaskResult.SubmitWorkResults)
                         {
-                            UpdateWorkResultInput(submitWorkResult, newWorkResult);
+                            UpdateWorkResultInput(submitWorkResult, newWorkTaskResult);
                         }
                     }
-                    await _workTaskResultRepository.InsertAsync(newWorkResult, autoSave: true);
+                    await _workTaskResultRepository.InsertAsync(newWorkTaskResult, autoSave: true);
                     if (submitWorkTaskResult.BusinessData is not null)
                     {
                         List<System.Guid> approvalNodeUserId = new List<Guid>();
                         {
-                            List<string> userids = new List<string>();
-                            foreach (var itemList in approvalNodeUserId)
+                            List<string> userIds = new List<string>();
+                            foreach (var userId in approvalNodeUserId)
                             {
-                                userids.Add(itemList.ToString());
+                                userIds.Add(userId.ToString());
                             }
 
                             submitWorkTaskResult.BusinessData.Variables.TryAdd("flow_nextNodeCandidateUserIds",
-                                userids.JoinAsString("|"));
+                                userIds.JoinAsString("|"));
                             submitWorkTaskResult.BusinessData.Variables.Add("initiatorUser", CurrentUser.GetId().ToString());
                             var param = await ProcessHelper.GetProcessParam(submitWorkTaskResult.BusinessData.Variables);
                             param.ApprovalNodeUserId = submitWorkTaskResult.BusinessData.Variables.ContainsKey("flow_nextNodeCandidateUserIds")?submitWorkTaskResult.BusinessData.Variables["flow_nextNodeCandidateUserIds"].Replace("|",","):null;
                             var business = new BusinessDTO
                             {
-                                Id = newWorkResult.Id.ToString(),
-                                Title = $"{newWorkResult.AssignedPersonName}-{newWorkResult.ActualStartTime.ToString("yyyyMMdd")}-单据审批",
+                                Id = newWorkTaskResult.Id.ToString(),
+                                Title = $"{newWorkTaskResult.AssignedPersonName}-{newWorkTaskResult.ActualStartTime.ToString("yyyyMMdd")}-单据审批",
                                 DataType = "真实",
-                                BusinessKey = newWorkResult.Id.ToString(),
+                                BusinessKey = newWorkTaskResult.Id.ToString(),
                                 WorkFlowGroupName = Consts.WorkFlowGroupName,
                                 WorkFlowDefinitionType = WorkFlowDefinitionType.TaskResult,
                                 Data = JSONHelper.ToJSON(param),
@@ -153,10 +153,10 @@ namespace Jalrinix.SopWork.WorkResults
                                 throw new UserFriendlyException(processResult.Message);
                             }
 
-                            newWorkResult.Submit(processResult.Data.ProcessInstanceId,
+                            newWorkTaskResult.Submit(processResult.Data.ProcessInstanceId,
                                 processResult.Data.WorkFlowGroupName, CurrentUser.GetId(), submitWorkTaskResult.BusinessData,
-                                (List<string>)(userids.Count > 0 ? userids : null));
-                            await _workTaskResultRepository.UpdateAsync(newWorkResult, autoSave: true);
+                                (List<string>)(userIds.Count > 0 ? userIds : null));
+                            await _workTaskResultRepository.UpdateAsync(newWorkTaskResult, autoSave: true);
                         }
                     }
 
@@ -200,11 +200,11 @@ namespace Jalrinix.SopWork.WorkResults
             if (submitWorkTaskResult.BusinessData is not null)
             {
                 List<System.Guid> approvalNodeUserId = new List<Guid>();
-                List<List<System.Guid>>? OtherNodeUserId=
+                List<List<System.Guid>>? otherNodeUserId=
                      new List<List<Guid>>();
                 await _taskRecordAppService.SubmitDataToProcessAsync(
                     submitWorkTaskResult.BusinessData, result.Id, applicationName, CurrentUser, approvalNodeUserId,
-                    result.RootPointId, OtherNodeUserId);
+                    result.RootPointId, otherNodeUserId);
             }
 
                 #endregion

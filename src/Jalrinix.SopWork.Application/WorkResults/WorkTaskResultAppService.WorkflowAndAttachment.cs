@@ -14,13 +14,13 @@ namespace Jalrinix.SopWork.WorkResults
     {
         public async Task SubmitWorkResultFlowable(Guid id)
         {
-            var m = await Repository.GetAsync(id, false).ConfigureAwait(false);
-            if (m.Status != WorkResultStatus.Draft)
+            var workTaskResult = await Repository.GetAsync(id, false).ConfigureAwait(false);
+            if (workTaskResult.Status != WorkResultStatus.Draft)
                 throw new UserFriendlyException("当前状态无法提交!");
-            if (string.IsNullOrEmpty(m.WorkflowKey))
+            if (string.IsNullOrEmpty(workTaskResult.WorkflowKey))
                 throw new UserFriendlyException("提交流程未配置!");
 
-            await WorkTaskResultWorkFlowHelper.CreateWorkResultFlow(m).ConfigureAwait(false);
+            await WorkTaskResultWorkFlowHelper.CreateWorkResultFlow(workTaskResult).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -171,12 +171,12 @@ namespace Jalrinix.SopWork.WorkResults
         /// <param name="deviceStates"></param>
         protected virtual async Task SetOutputDtoForGetListAsync(WorkTaskResultDto dto, List<BaseDataDto>? deviceStates = null)
         {
-            deviceStates ??= await GetbaseDataOfDeviceStates();
+            deviceStates ??= await GetBaseDataOfDeviceStatesAsync();
             await SortAsync(dto, deviceStates);
             if (dto.Status == WorkResultStatus.Completed)
             {
-                var flowAblePagedDto = await _processInstanceAppService.GetProcessTaskList(dto.Id.ToString());
-                dto.ProcessTaskDtos = flowAblePagedDto.Data;
+                var flowablePagedDto = await _processInstanceAppService.GetProcessTaskList(dto.Id.ToString());
+                dto.ProcessTaskDtos = flowablePagedDto.Data;
             }
 
             dto.WorkTaskResultStatistics = await GetWorkTaskResultStatisticsAsync(dto.Id);
@@ -192,7 +192,7 @@ namespace Jalrinix.SopWork.WorkResults
             return await _baseDataAppService.FindAsync(id);
         }
 
-        private async Task<List<BaseDataDto>> GetbaseDataOfDeviceStates()
+        private async Task<List<BaseDataDto>> GetBaseDataOfDeviceStatesAsync()
         {
             return (await _baseDataAppService.GetListByCategoryAsync(new GetListByCategoryInput { Category = "DeviceState" })).Items.SelectMany(x => x.Children).ToList();
         }

@@ -45,10 +45,10 @@ public class CreateWorkDto
     public Guid? ObjectInstanceId { get; set; }
     public string ObjectInstanceCode { get; set; }
     public string ObjectInstanceName { get; set; }
-    public List<CreateWrokItemDto> WrokItems { get; set; } = new();
+    public List<CreateWorkItemDto> WrokItems { get; set; } = new();
 }
 
-public class CreateWrokItemDto : SubmitWorkItemDto
+public class CreateWorkItemDto : SubmitWorkItemDto
 {
     public List<CreateWorkItemWarnDto> WorkItemWarns { get; set; } = new();
 }
