@@ -30,11 +30,6 @@ namespace Jalrinix.SopWork.WorkFlows
     [Authorize]
     public partial class WorkFlowAppService : CrudAppService<WorkFlow, WorkFlowDto, Guid, GetWorkFlowDto, CreateUpdateWorkFlowDto, CreateUpdateWorkFlowDto>, IWorkFlowAppService
     {
-        private Jalrinix.EquipmentManagement.ExtendProperties.IDeviceExtendPropertyAppService _deviceExtendPropertyService => _deviceExtendPropertyAppService;
-        private Jalrinix.AlertConfig.Configurations.IAlertConfigurationAppService _alertConfigurationService => _alertConfigurationAppService;
-        private Volo.Abp.Users.ICurrentUser _identityUser => CurrentUser;
-        private Volo.Abp.Guids.IGuidGenerator _guidGenerator => GuidGenerator;
-
         public async Task BatchModelWorkOrderAsync(BatchModelWorkDto dto, Guid id)
         {
             if (id == Guid.Empty || dto.BatchModelWorkObjects.Count < 1)
@@ -46,7 +41,7 @@ namespace Jalrinix.SopWork.WorkFlows
 
             List<WorkItem> items = new List<WorkItem>();
 
-            PatrolModel patrolModel = await _patrolModelRepository.GetAsync(u => u.BusinessId == workOrder.DocumentNumber);
+            PatrolModel patrolModel = await _patrolModelRepository.GetAsync(u => u.BusinessId == workOrder.WorkCode);
 
             foreach (var item in dto.BatchModelWorkObjects)
             {
@@ -60,7 +55,7 @@ namespace Jalrinix.SopWork.WorkFlows
                 var deviceClassification = await GetDeviceClassificationAsync(deviceResult.WFDeviceModelVersionId);
 
                 #region 设备扩展参数值处理
-                var extendProperties = await _deviceExtendPropertyService.GetListAsync(new GetDeviceExtendPropertyListDto
+                var extendProperties = await _deviceExtendPropertyAppService.GetListAsync(new GetDeviceExtendPropertyListDto
                 {
                     Filter = deviceResult.Id.ToString()
                 });
@@ -68,12 +63,12 @@ namespace Jalrinix.SopWork.WorkFlows
                 #endregion
 
                 #region 报警规则配置
-                var alertConfigurations = await _alertConfigurationService.GetValidConfigListAsync(deviceResult.Id, -1);
+                var alertConfigurations = await _alertConfigurationAppService.GetValidConfigListAsync(deviceResult.Id, -1);
 
                 #endregion
                 if (patrolModel is not null)
                 {
-                    foreach (var patrolModelItem in patrolModel.PatrolModelItems)
+                    foreach (var patrolModelItem in patrolModel.Items)
                     {
                         if (item.Ids.Contains(patrolModelItem.Id))
                         {
@@ -102,9 +97,9 @@ namespace Jalrinix.SopWork.WorkFlows
                                 SourceFrom = patrolModel.SourceFrom
                             };
 
-                            if (_identityUser.TenantId is not null)
+                            if (CurrentUser.TenantId is not null)
                             {
-                                workItem.TenantId = _identityUser.TenantId;
+                                workItem.TenantId = CurrentUser.TenantId;
                             }
 
                             #region 设备参数配置
@@ -118,7 +113,7 @@ namespace Jalrinix.SopWork.WorkFlows
                             foreach (AlertConfigurationDataDto alertConfiguration in alertConfigurations.Items)
                             {
                                 var alertConfigurationOnetime =
-                                    await _alertConfigurationService.GetOnetimeConfigAsync(alertConfiguration
+                                    await _alertConfigurationAppService.GetOnetimeConfigAsync(alertConfiguration
                                         .AlertConfigurationDatainfo.Id, workOrder.Id);
 
                                 alertConfiguration.AlertConfigurationOneTime = alertConfigurationOnetime;
@@ -134,7 +129,7 @@ namespace Jalrinix.SopWork.WorkFlows
                 }
             }
 
-            workOrder.Generate(_guidGenerator, items);
+            workOrder.Generate(GuidGenerator, items);
 
             await _workRepository.UpdateAsync(workOrder);
         }

@@ -100,7 +100,7 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
     public async Task GrabAsync(GrabInput input)
     {
         var workTaskResult = await _workTaskResultRepository.GetAsync(input.WorkTaskResultId);
-        if (workTaskResult.Status >= WorkTaskResultStatus.Executing)
+        if (workTaskResult.Status >= WorkResultStatus.Executing)
         {
             throw new UserFriendlyException("该任务已经开始，无法领取！");
         }
@@ -117,7 +117,7 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
         workTaskResult.IsCooperativeCompleted = false;
         workTaskResult.FinishTime = null;
         workTaskResult.IsCompleted = false;
-        workTaskResult.Status = WorkTaskResultStatus.Executing;
+        workTaskResult.Status = WorkResultStatus.Executing;
         foreach (var workExecutor in workTaskResult.Executors)
         {
             workExecutor.IsCooperativeCompleted = false;
@@ -137,7 +137,7 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
             workResult.ObjectAbnormalCount = 0;
             workResult.FinishTime = null;
             workResult.IsCompleted = false;
-            workResult.Status = WorkTaskResultStatus.Executing;
+            workResult.Status = WorkResultStatus.Executing;
         }
 
         // 班制派发

@@ -175,7 +175,7 @@ namespace Jalrinix.SopWork.WorkResults
         public async Task ParticipateAsync(ParticipateInput input)
         {
             WorkTaskResult workTaskResult = await _workTaskResultRepository.GetAsync(input.WorkTaskResultId).ConfigureAwait(false);
-            if (workTaskResult.Status > WorkTaskResultStatus.WaitExecute)
+            if (workTaskResult.Status > WorkResultStatus.WaitExecute)
             {
                 throw new UserFriendlyException("该任务当前无法参与！");
             }
@@ -211,7 +211,7 @@ namespace Jalrinix.SopWork.WorkResults
         public async Task CooperateAsync(CooperateInput input)
         {
             WorkTaskResult workTaskResult = await _workTaskResultRepository.GetAsync(input.WorkTaskResultId).ConfigureAwait(false);
-            if (workTaskResult.Status > WorkTaskResultStatus.WaitExecute)
+            if (workTaskResult.Status > WorkResultStatus.WaitExecute)
             {
                 throw new UserFriendlyException("该任务已经开始，无法协同！");
             }

@@ -41,12 +41,8 @@ namespace Jalrinix.SopWork.WorkResults
         GetWorkTaskResultDto,
         CreateUpdateWorkTaskResultDto, CreateUpdateWorkTaskResultDto>, IWorkTaskResultAppService
     {
-        private IAbpDistributedLock distributedLock => _distributedLock;
-        private Volo.Abp.MultiTenancy.ICurrentTenant _currentTenant => CurrentTenant;
-        private const string applicationName = Consts.ApplicationName;
-        private Jalrinix.AbpFlowable.ProcessInstances.IProcessInstanceAppService _abpFlowableService => _processInstanceAppService;
         private IWorkTaskRecordRepository _workTaskRecordRepository => LazyServiceProvider.LazyGetRequiredService<IWorkTaskRecordRepository>();
-        private WorkTaskRecordProcessService _taskRecordAppService => LazyServiceProvider.LazyGetRequiredService<WorkTaskRecordProcessService>();
+        private WorkTaskRecordProcessService _workTaskRecordProcessService => LazyServiceProvider.LazyGetRequiredService<WorkTaskRecordProcessService>();
 
         /// <summary>
         /// 提交作业任务结果。
@@ -55,7 +51,7 @@ namespace Jalrinix.SopWork.WorkResults
         /// <exception cref="UserFriendlyException">当工单不存在且无法创建时抛出异常</exception>
         public async Task Submit(SubmitWorkTaskResultDto submitWorkTaskResult)
         {
-            await using var handle = await distributedLock.TryAcquireAsync("Jalrinix.SopWork:WorkTaskResultAppService", TimeSpan.FromSeconds(30));
+            await using var handle = await _distributedLock.TryAcquireAsync("Jalrinix.SopWork:WorkTaskResultAppService", TimeSpan.FromSeconds(30));
             if (handle is null)
             {
                 throw new UserFriendlyException("系统繁忙，请稍后重试!");
@@ -103,7 +99,7 @@ namespace Jalrinix.SopWork.WorkResults
                             workTask.RootPointId,
                             CurrentUser.UserName,
                             workTask.AssignedPersonName,
-                            _currentTenant.Id,
+                            CurrentTenant.Id,
                             CurrentUser.GetId())
                         { ExtendProperty = workTaskResultExtendProperty };
 
@@ -141,12 +137,12 @@ namespace Jalrinix.SopWork.WorkResults
                                 WorkFlowGroupName = Consts.WorkFlowGroupName,
                                 WorkFlowDefinitionType = WorkFlowDefinitionType.TaskResult,
                                 Data = JSONHelper.ToJSON(param),
-                                ApplicationName = applicationName,
+                                ApplicationName = Consts.ApplicationName,
                                 ApiName = null,
                                 ProcessInstanceId = null,
                                 Variables = submitWorkTaskResult.BusinessData.Variables
                             };
-                            var processResult = await _abpFlowableService.CreateProcessAsync(business);
+                            var processResult = await _processInstanceAppService.CreateProcessAsync(business);
                             if (processResult.Code != 0)
                             {
                                 Logger.LogInformation("巡检任务结果创建审批单失败：" + JSONHelper.ToJSON(processResult));
@@ -180,7 +176,7 @@ namespace Jalrinix.SopWork.WorkResults
                     workTaskRecord.RootPointId,
                     CurrentUser.UserName,
                     workTaskRecord.AssignedPersonName,
-                    _currentTenant.Id,
+                    CurrentTenant.Id,
                     CurrentUser.GetId()
                 ));
             }
@@ -202,8 +198,8 @@ namespace Jalrinix.SopWork.WorkResults
                 List<System.Guid> approvalNodeUserId = new List<Guid>();
                 List<List<System.Guid>>? otherNodeUserId=
                      new List<List<Guid>>();
-                await _taskRecordAppService.SubmitDataToProcessAsync(
-                    submitWorkTaskResult.BusinessData, result.Id, applicationName, CurrentUser, approvalNodeUserId,
+                await _workTaskRecordProcessService.SubmitDataToProcessAsync(
+                    submitWorkTaskResult.BusinessData, result.Id, Consts.ApplicationName, CurrentUser, approvalNodeUserId,
                     result.RootPointId, otherNodeUserId);
             }
 
@@ -219,12 +215,12 @@ namespace Jalrinix.SopWork.WorkResults
         /// <param name="workTaskResult">工单结果对象</param>
         private void UpdateWorkResultInput(SubmitWorkResultDto submitWorkResult, WorkTaskResult workTaskResult)
         {
-            var wr = workTaskResult.WorkResults?.FirstOrDefault(row => row.Id == submitWorkResult.Id);
+            var wr = workTaskResult.Works?.FirstOrDefault(row => row.Id == submitWorkResult.Id);
             if (wr is null)
             {
                 var newModel = ObjectMapper.Map<SubmitWorkResultDto,
                     Jalrinix.SopWork.WorkResults.WorkResult>(submitWorkResult);
-                workTaskResult.WorkResults.Add(newModel);
+                workTaskResult.Works.Add(newModel);
             }
             else
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations.Schema;
 using Volo.Abp.Domain.Entities.Auditing;
 using Volo.Abp.MultiTenancy;
 
@@ -27,9 +26,6 @@ public class PatrolModel : FullAuditedAggregateRoot<Guid>, IMultiTenant
     public string? WorkUnitName { get; set; }
     public string? SourceFrom { get; set; }
     public List<PatrolModelItem> Items { get; set; } = new();
-
-    [NotMapped]
-    public IEnumerable<PatrolModelItem> PatrolModelItems => Items;
 
     protected PatrolModel()
     {

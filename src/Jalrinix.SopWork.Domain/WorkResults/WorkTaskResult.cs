@@ -220,11 +220,6 @@ public class WorkTaskResult : FullAuditedAggregateRoot<Guid>, IMultiTenant
     /// </summary>
     public ICollection<WorkResult> Works { get; set; } = new List<WorkResult>();
 
-    /// <summary>
-    /// 工作结果
-    /// </summary>
-    [NotMapped]
-    public ICollection<WorkResult> WorkResults => Works;
 
     /// <summary>
     /// 工作点位

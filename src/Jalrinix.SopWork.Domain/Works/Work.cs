@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations.Schema;
 using Jalrinix.SopWork.PatrolModels;
 using Volo.Abp.Domain.Entities.Auditing;
 using Volo.Abp.Guids;
@@ -50,11 +49,6 @@ public class Work : FullAuditedAggregateRoot<Guid>, IMultiTenant
     public string? ObjectInstanceName { get; protected set; }
     public Guid? AssetId { get; protected set; }
 
-    /// <summary>
-    /// 单据编号（工单的作业编码）
-    /// </summary>
-    [NotMapped]
-    public string? DocumentNumber => WorkCode;
     public Guid? WorkShiftId { get; set; }
     public string? WorkShiftName { get; set; }
     public Guid? WorkType { get; set; }

@@ -1,1 +1,0 @@
-global using WorkTaskResultStatus = Jalrinix.SopWork.WorkResults.WorkResultStatus;
