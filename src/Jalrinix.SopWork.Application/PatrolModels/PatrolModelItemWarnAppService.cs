@@ -37,8 +37,7 @@ namespace Jalrinix.SopWork.PatrolModels
             var target = await base.MapToEntityAsync(input);
             if (target.SortNum == null)
             {
-                var sortNum = await GetMaxSort(target.PatrolModelItemId);
-                target.SortNum = sortNum;
+                target.SortNum = await GetMaxSort(target.PatrolModelItemId);
             }
             return target;
         }
@@ -59,8 +58,7 @@ namespace Jalrinix.SopWork.PatrolModels
 
         public override async Task<PatrolModelItemWarnDto> GetAsync(Guid id)
         {
-            var dto = await base.GetAsync(id);
-            return dto;
+            return await base.GetAsync(id);
         }
 
         protected override async Task<IQueryable<PatrolModelItemWarn>> CreateFilteredQueryAsync(GetPatrolModelItemWarnDto input)
@@ -87,8 +85,7 @@ namespace Jalrinix.SopWork.PatrolModels
             var target = await Repository.GetAsync(dto.TargetId);
             var source = await Repository.GetAsync(dto.SourceId);
 
-            var build = (await Repository.GetQueryableAsync()).Where(x => x.PatrolModelItemId == id).OrderBy(x => x.SortNum);
-            var list = build.ToList();
+            var list = (await Repository.GetQueryableAsync()).Where(x => x.PatrolModelItemId == id).OrderBy(x => x.SortNum).ToList();
             if (dto.Position != 0) list.RemoveAll(x => x.Id == dto.SourceId);
             if (dto.Position != 0)
             {

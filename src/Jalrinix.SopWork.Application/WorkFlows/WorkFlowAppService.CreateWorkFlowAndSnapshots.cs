@@ -120,7 +120,7 @@ namespace Jalrinix.SopWork.WorkFlows
                 }
             }
 
-            workFlow.CurrentVersion = @"v.1";
+            workFlow.CurrentVersion = "v.1";
 
             await _workFlowRepository.InsertAsync(workFlow);
             await _workFlowPointRepository.InsertManyAsync(workFlowPoints);

@@ -13,7 +13,6 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.Application.Dtos;
@@ -32,9 +31,9 @@ namespace Jalrinix.SopWork.WorkFlows
 		{
 			if (dto.Items.IsNullOrEmpty())
 			{
-				throw new UserFriendlyException("巡检项不能为空!", null, null, null, LogLevel.Warning);
+				throw new UserFriendlyException("巡检项不能为空!", logLevel: LogLevel.Warning);
 			}
-			Work work = await _workRepository.FindAsync((Work x) => x.Id == dto.Id, true, default(CancellationToken)).ConfigureAwait(false);
+			Work work = await _workRepository.FindAsync(x => x.Id == dto.Id, true).ConfigureAwait(false);
 			if (work != null)
 			{
 				work.WorkFlowId = dto.WorkFlowId;
@@ -45,14 +44,14 @@ namespace Jalrinix.SopWork.WorkFlows
 				work.UnlockType = dto.UnlockType;
 				work.SortNum = dto.SortNum;
 				work.Remark = dto.Remark;
-				work.SetStatus(dto.StatusGroupId, default(int?));
+				work.SetStatus(dto.StatusGroupId);
 				work.SetModel(dto.ModelType, dto.ModelId);
 				work.SetObject(dto.ObjectId, dto.ObjectName);
 				work.SetObjectInstance(dto.ObjectInstanceId, dto.ObjectInstanceCode, dto.ObjectInstanceName);
-				List<WorkItem> list = new List<WorkItem>();
+				var workItems = new List<WorkItem>();
 				foreach (SubmitWorkItemDto item in dto.Items)
 				{
-					WorkItem workItem = work.Items.FirstOrDefault((WorkItem x) => x.ItemId == item.ItemId);
+					WorkItem workItem = work.Items.FirstOrDefault(x => x.ItemId == item.ItemId);
 					if (workItem != null)
 					{
 						workItem.ItemId = item.ItemId;
@@ -60,53 +59,53 @@ namespace Jalrinix.SopWork.WorkFlows
 					}
 					else
 					{
-						workItem = new WorkItem(base.GuidGenerator.Create())
+						workItem = new WorkItem(GuidGenerator.Create())
 						{
-							TenantId = base.CurrentTenant.Id,
+							TenantId = CurrentTenant.Id,
 							WorkId = work.Id,
 							ItemId = item.ItemId
 						};
 						workItem.Update(item);
 					}
-					list.Add(workItem);
+					workItems.Add(workItem);
 				}
-				work.Items = list;
+				work.Items = workItems;
 				work = await _workRepository.UpdateAsync(work, autoSave: true).ConfigureAwait(false);
 			}
 			if (work == null)
 			{
-				PatrolModel patrolModel = dto.ModelId.HasValue ? await _patrolModelRepository.GetAsync(dto.ModelId.Value, true, default(CancellationToken)).ConfigureAwait(false) : null;
-				work = new Work(base.GuidGenerator.Create(), base.CurrentTenant.Id, dto.WorkFlowId, dto.WorkFlowPointId, dto.WorkCode, dto.WorkName, dto.Description, dto.SortNum, dto.Remark, dto.UnlockType);
-				work.SetStatus(dto.StatusGroupId, default(int?));
+				PatrolModel patrolModel = dto.ModelId.HasValue ? await _patrolModelRepository.GetAsync(dto.ModelId.Value, true).ConfigureAwait(false) : null;
+				work = new Work(GuidGenerator.Create(), CurrentTenant.Id, dto.WorkFlowId, dto.WorkFlowPointId, dto.WorkCode, dto.WorkName, dto.Description, dto.SortNum, dto.Remark, dto.UnlockType);
+				work.SetStatus(dto.StatusGroupId);
 				work.SetModel(dto.ModelType, dto.ModelId);
 				work.SetObject(dto.ObjectId, dto.ObjectName);
 				work.SetObjectInstance(dto.ObjectInstanceId, dto.ObjectInstanceCode, dto.ObjectInstanceName);
-				foreach (SubmitWorkItemDto item2 in dto.Items)
+				foreach (SubmitWorkItemDto item in dto.Items)
 				{
-					WorkItem workItem2 = new WorkItem(base.GuidGenerator.Create())
+					WorkItem workItem = new WorkItem(GuidGenerator.Create())
 					{
-						TenantId = base.CurrentTenant.Id,
+						TenantId = CurrentTenant.Id,
 						WorkId = work.Id,
-						ItemId = item2.ItemId
+						ItemId = item.ItemId
 					};
-					workItem2.Update(item2);
-					PatrolModelItem patrolModelItem = patrolModel?.Items.FirstOrDefault((PatrolModelItem x) => x.ItemId == item2.ItemId);
+					workItem.Update(item);
+					PatrolModelItem patrolModelItem = patrolModel?.Items.FirstOrDefault(x => x.ItemId == item.ItemId);
 					if (patrolModelItem?.Warns != null && patrolModelItem.Warns.Count > 0)
 					{
-						workItem2.Warns = patrolModelItem.Warns.Select(delegate(PatrolModelItemWarn x)
+						workItem.Warns = patrolModelItem.Warns.Select(x =>
 						{
-							WorkItemWarn warn = new WorkItemWarn(base.GuidGenerator.Create())
+							WorkItemWarn warn = new WorkItemWarn(GuidGenerator.Create())
 							{
-								TenantId = base.CurrentTenant.Id,
+								TenantId = CurrentTenant.Id,
 								WorkId = work.Id,
-								ItemId = workItem2.ItemId,
+								ItemId = workItem.ItemId,
 								ItemWarnId = x.Id
 							};
 							warn.Update(x);
 							return warn;
 						}).ToList();
 					}
-					work.Items.Add(workItem2);
+					work.Items.Add(workItem);
 				}
 				work = await _workRepository.InsertAsync(work, autoSave: true).ConfigureAwait(false);
 			}

@@ -67,7 +67,7 @@ namespace Jalrinix.SopWork.WorkFlows
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
-        public async override System.Threading.Tasks.Task<WorkFlowPointDto> CreateAsync(CreateUpdateWorkFlowPointDto input)
+        public async override Task<WorkFlowPointDto> CreateAsync(CreateUpdateWorkFlowPointDto input)
         {
             await CheckCreatePolicyAsync();
 
@@ -86,7 +86,7 @@ namespace Jalrinix.SopWork.WorkFlows
         /// <param name="id"></param>
         /// <param name="input"></param>
         /// <returns></returns>
-        public async override System.Threading.Tasks.Task<WorkFlowPointDto> UpdateAsync(Guid id, CreateUpdateWorkFlowPointDto input)
+        public async override Task<WorkFlowPointDto> UpdateAsync(Guid id, CreateUpdateWorkFlowPointDto input)
         {
             await CheckUpdatePolicyAsync();
 

@@ -42,10 +42,9 @@ namespace Jalrinix.SopWork.WorkFlows
                 input.IsLatest, input.IncludeSnapshot, input.SkipCount, input.MaxResultCount).ConfigureAwait(false);
             var totalCount = await _repository.GetCountAsync(input.KeyWords, input.ParentId, input.WorkFlowId,
                 input.DepartmentId,input.BusinessType, input.IsLatest, input.IncludeSnapshot).ConfigureAwait(false);
-            var count = (long)totalCount;
             var dto = await MapToGetListOutputDtosAsync(list).ConfigureAwait(false);
 
-            return new PagedResultDto<WorkFlowSnapshotDto>(count, dto);
+            return new PagedResultDto<WorkFlowSnapshotDto>(totalCount, dto);
         }
         /// <summary>
         /// 根据版本号,获得流程的快照信息.

@@ -39,7 +39,7 @@ public partial class WorkTaskResultAppService : CrudAppService<WorkTaskResult, W
         if (!input.FlowableBusinessType.IsNullOrWhiteSpace() && input.Auditor != null)
         {
             statuses.Clear();
-            ids = await _processInstanceAppService.GetAuditingBusinessIdListAsync(new Jalrinix.AbpFlowable.ProcessInstances.Dtos.GetAuditingProcessInstanceListDto
+            ids = await _processInstanceAppService.GetAuditingBusinessIdListAsync(new GetAuditingProcessInstanceListDto
             {
                 BusinessType = input.FlowableBusinessType,
                 UserId = input.Auditor.Value,

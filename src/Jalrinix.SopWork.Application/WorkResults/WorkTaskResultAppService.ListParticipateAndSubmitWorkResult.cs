@@ -138,7 +138,7 @@ namespace Jalrinix.SopWork.WorkResults
         {
             var orgIds = await GetOrgIdsAsync(input).ConfigureAwait(false);
             var (executorId, canExecutorId, ids, statuses) = await CheckAsync(input).ConfigureAwait(false);
-            var count = await _workTaskResultRepository.GetCountAsync(
+            return await _workTaskResultRepository.GetCountAsync(
                  input.KeyWords,
                  input.BusinessType,
                  input.TaskResultName,
@@ -163,7 +163,6 @@ namespace Jalrinix.SopWork.WorkResults
                  input.IsMissing,
                  input.IsDeferred,
                  true).ConfigureAwait(false);
-            return count;
         }
 
 
@@ -299,8 +298,6 @@ namespace Jalrinix.SopWork.WorkResults
             {
                 workResult.StartTime = workResult.Items.Where(x => x.ExecTime.HasValue).Min(x => x.ExecTime);
             }
-
-            await Task.CompletedTask.ConfigureAwait(false);
         }
 
         /// <summary>

@@ -103,8 +103,6 @@ namespace Jalrinix.SopWork.WorkResults
                             CurrentUser.GetId())
                         { ExtendProperty = workTaskResultExtendProperty };
 
-                    #region new code
-
                     if (submitWorkTaskResult.SubmitWorkResults is not null )
                     {
                         foreach (var submitWorkResult in submitWorkTaskResult.SubmitWorkResults)
@@ -115,7 +113,7 @@ namespace Jalrinix.SopWork.WorkResults
                     await _workTaskResultRepository.InsertAsync(newWorkTaskResult, autoSave: true);
                     if (submitWorkTaskResult.BusinessData is not null)
                     {
-                        List<System.Guid> approvalNodeUserId = new List<Guid>();
+                        List<Guid> approvalNodeUserId = new List<Guid>();
                         {
                             List<string> userIds = new List<string>();
                             foreach (var userId in approvalNodeUserId)
@@ -151,13 +149,10 @@ namespace Jalrinix.SopWork.WorkResults
 
                             newWorkTaskResult.Submit(processResult.Data.ProcessInstanceId,
                                 processResult.Data.WorkFlowGroupName, CurrentUser.GetId(), submitWorkTaskResult.BusinessData,
-                                (List<string>)(userIds.Count > 0 ? userIds : null));
+                                userIds.Count > 0 ? userIds : null);
                             await _workTaskResultRepository.UpdateAsync(newWorkTaskResult, autoSave: true);
                         }
                     }
-
-                    #endregion
-
 
                     return;
                 }
@@ -181,9 +176,6 @@ namespace Jalrinix.SopWork.WorkResults
                 ));
             }
 
-
-            #region old code
-
             if (submitWorkTaskResult.SubmitWorkResults is not null)
             {
                 foreach (var submitWorkResult in submitWorkTaskResult.SubmitWorkResults)
@@ -195,17 +187,13 @@ namespace Jalrinix.SopWork.WorkResults
            await _workTaskResultRepository.UpdateAsync(result, autoSave: true);
             if (submitWorkTaskResult.BusinessData is not null)
             {
-                List<System.Guid> approvalNodeUserId = new List<Guid>();
-                List<List<System.Guid>>? otherNodeUserId=
+                List<Guid> approvalNodeUserId = new List<Guid>();
+                List<List<Guid>>? otherNodeUserId=
                      new List<List<Guid>>();
                 await _workTaskRecordProcessService.SubmitDataToProcessAsync(
                     submitWorkTaskResult.BusinessData, result.Id, Consts.ApplicationName, CurrentUser, approvalNodeUserId,
                     result.RootPointId, otherNodeUserId);
             }
-
-                #endregion
-
-
         }
 
         /// <summary>
@@ -219,7 +207,7 @@ namespace Jalrinix.SopWork.WorkResults
             if (wr is null)
             {
                 var newModel = ObjectMapper.Map<SubmitWorkResultDto,
-                    Jalrinix.SopWork.WorkResults.WorkResult>(submitWorkResult);
+                    WorkResult>(submitWorkResult);
                 workTaskResult.Works.Add(newModel);
             }
             else
@@ -279,7 +267,7 @@ namespace Jalrinix.SopWork.WorkResults
         {
             if (input.BusinessId is null)
             {
-                Logger.LogInformation($"巡检任务结果审批流程回调错误:BusinessId为空!");
+                Logger.LogInformation("巡检任务结果审批流程回调错误:BusinessId为空!");
                 return;
             }
 

@@ -23,7 +23,7 @@ namespace Jalrinix.SopWork.WorkResults
             workResult.UnlockKey = submitWorkResult.UnlockKey;
             workResult.UnlockTime = submitWorkResult.UnlockTime;
 
-            workResult.ExecutorId = new Guid?(submitWorkResult.ExecutorId);
+            workResult.ExecutorId = submitWorkResult.ExecutorId;
             workResult.ExecutorName = submitWorkResult.ExecutorName;
 
             if (submitWorkResult.ResultStatusId != null)
@@ -49,7 +49,7 @@ namespace Jalrinix.SopWork.WorkResults
 
             foreach (var submitWorkResultItem in submitWorkResult.Items)
             {
-                var workResultItem = workResult.Items.FirstOrDefault(s => s.ItemId == submitWorkResultItem.ItemId) ?? throw new UserFriendlyException($"巡检项[{submitWorkResultItem.ItemId}]不存在！", null, null, null, LogLevel.Warning);
+                var workResultItem = workResult.Items.FirstOrDefault(s => s.ItemId == submitWorkResultItem.ItemId) ?? throw new UserFriendlyException($"巡检项[{submitWorkResultItem.ItemId}]不存在！", logLevel: LogLevel.Warning);
                 workResultItem.ExecTime = submitWorkResultItem.ExecTime;
                 workResultItem.Result = submitWorkResultItem.Result;//执行结果
                 workResultItem.ResultDisplay = submitWorkResultItem.ResultDisplay;//执行结果
@@ -74,8 +74,6 @@ namespace Jalrinix.SopWork.WorkResults
             {
                 workResult.StartTime = workResult.Items.Where(x => x.ExecTime != null).Min(x => x.ExecTime);
             }
-
-            await Task.CompletedTask;
         }
 
         /// <summary>
