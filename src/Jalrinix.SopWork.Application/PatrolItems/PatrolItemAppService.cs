@@ -150,9 +150,11 @@ namespace Jalrinix.SopWork.PatrolItems
             var target = await Repository.GetAsync(dto.TargetId);
             var source = await Repository.GetAsync(dto.SourceId);
             var lst = (await Repository.GetQueryableAsync()).OrderBy(s => s.SortNum).ToList();
-            if (dto.Position != 0) lst.RemoveAll(x => x.Id == dto.SourceId);
             if (dto.Position != 0)
+            {
+                lst.RemoveAll(x => x.Id == dto.SourceId);
                 lst.Insert(lst.IndexOf(target) + (dto.Position > 0 ? 1 : 0), source);
+            }
             for (int i = 0; i < lst.Count; i++)
             {
                 lst[i].SortNum = i;

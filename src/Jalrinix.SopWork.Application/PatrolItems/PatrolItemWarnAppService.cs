@@ -80,9 +80,10 @@ namespace Jalrinix.SopWork.PatrolItems {
             var target = await Repository.GetAsync(dto.TargetId).ConfigureAwait(false);
             var source = await Repository.GetAsync(dto.SourceId).ConfigureAwait(false);
             var list = (await Repository.GetQueryableAsync().ConfigureAwait(false)).Where(x => x.PatrolItemId == id).OrderBy(x => x.SortNum).ToList();
-            if (dto.Position != 0) list.RemoveAll(x => x.Id == dto.SourceId);
-            if (dto.Position != 0)
+            if (dto.Position != 0) {
+                list.RemoveAll(x => x.Id == dto.SourceId);
                 list.Insert(list.IndexOf(target) + (dto.Position > 0 ? 1 : 0), source);
+            }
             for (int i = 0; i < list.Count; i++)
                 list[i].SortNum = i;
             await Repository.UpdateManyAsync(list, autoSave: false).ConfigureAwait(false);

@@ -195,9 +195,9 @@ namespace Jalrinix.SopWork.PatrolModels
             var source = await Repository.GetAsync(dto.SourceId);
             //所有数据
             var items = (await Repository.GetQueryableAsync()).OrderBy(s => s.SortNum).ToList();
-            if (dto.Position != 0) items.RemoveAll(x => x.Id == dto.SourceId);
             if (dto.Position != 0)
             {
+                items.RemoveAll(x => x.Id == dto.SourceId);
                 items.Insert(items.IndexOf(target) + (dto.Position > 0 ? 1 : 0), source);
             }
             //重新排序

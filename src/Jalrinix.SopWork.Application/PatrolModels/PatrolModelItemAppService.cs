@@ -174,10 +174,10 @@ public class PatrolModelItemAppService :
             .Where(x => x.PatrolModelId == id)
             .OrderBy(x => x.SortNum)
             .ToList();
-        if (dto.Position != 0) list.RemoveAll(x => x.Id == dto.SourceId);
         //根据相对位置插入或者追加数据
         if (dto.Position != 0)
         {
+            list.RemoveAll(x => x.Id == dto.SourceId);
             var index = list.IndexOf(target) + (dto.Position > 0 ? 1 : 0);
             list.Insert(index, source);
         }

@@ -86,9 +86,9 @@ namespace Jalrinix.SopWork.PatrolModels
             var source = await Repository.GetAsync(dto.SourceId);
 
             var list = (await Repository.GetQueryableAsync()).Where(x => x.PatrolModelItemId == id).OrderBy(x => x.SortNum).ToList();
-            if (dto.Position != 0) list.RemoveAll(x => x.Id == dto.SourceId);
             if (dto.Position != 0)
             {
+                list.RemoveAll(x => x.Id == dto.SourceId);
                 list.Insert(list.IndexOf(target) + (dto.Position > 0 ? 1 : 0), source);
             }
 

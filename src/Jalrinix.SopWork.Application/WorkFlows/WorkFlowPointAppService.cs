@@ -149,10 +149,10 @@ namespace Jalrinix.SopWork.WorkFlows
             var target = await Repository.GetAsync(dto.TargetId);
             var source = await Repository.GetAsync(dto.SourceId);
             var points = (await Repository.GetQueryableAsync()).Where(x => x.WorkFlowId == id).OrderBy(x => x.SortNum).ToList();
-            //移除元素
-            if (dto.Position != 0) points.RemoveAll(x => x.Id == dto.SourceId);
             if (dto.Position != 0)
             {
+                //移除元素
+                points.RemoveAll(x => x.Id == dto.SourceId);
                 //先添加元素
                 points.Insert(points.IndexOf(target) + (dto.Position > 0 ? 1 : 0), source);
             }
