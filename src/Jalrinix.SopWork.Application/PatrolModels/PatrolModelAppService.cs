@@ -57,7 +57,6 @@ namespace Jalrinix.SopWork.PatrolModels
                  .WhereIf(input.ModelType.HasValue, x => x.ModelType == input.ModelType)
                  .WhereIf(input.DepartmentId.HasValue, x => x.DepartmentId == input.DepartmentId)
                  .WhereIf(input.LocationId.HasValue, x => x.LocationId == input.LocationId)
-                 .WhereIf(input.ModelType.HasValue, x => x.ModelType == input.ModelType)
                  .WhereIf(!input.KeyWords.IsNullOrWhiteSpace(), x => x.ModelCode.Contains(input.KeyWords) || x.ModelName.Contains(input.KeyWords)|| x.Description.Contains(input.KeyWords));
 
         }

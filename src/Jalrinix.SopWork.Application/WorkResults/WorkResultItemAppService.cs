@@ -90,7 +90,6 @@ namespace Jalrinix.SopWork.WorkResults
                 .WhereIf(input.WorkTaskResultId != null, x => workIds.Contains(x.WorkResultId))
                 .WhereIf(!input.ItemKey.IsNullOrEmpty(), x => x.ItemKey.Equals(input.ItemKey))
                 .WhereIf(!input.ItemName.IsNullOrEmpty(), x => x.ItemName.Equals(input.ItemName))
-                .WhereIf(!input.ItemKey.IsNullOrEmpty(), x => x.ItemKey.Equals(input.ItemKey))
                 .WhereIf(input.BeginTime != null, x => x.ExecTime >= input.BeginTime)
                 .WhereIf(input.EndTime != null, x => x.ExecTime <= input.EndTime)
                 .WhereIf(!input.KeyWords.IsNullOrWhiteSpace(), x =>
