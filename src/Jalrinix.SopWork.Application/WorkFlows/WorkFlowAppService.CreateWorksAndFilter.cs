@@ -92,10 +92,10 @@ namespace Jalrinix.SopWork.WorkFlows
         {
             var query = await base.CreateFilteredQueryAsync(input);
             query = query
-           .WhereIf(!string.IsNullOrEmpty(input.WorkFlowCode), x => x.WorkFlowCode.Contains(input.WorkFlowCode!))
-          .WhereIf(!string.IsNullOrEmpty(input.WorkFlowName), x => x.WorkFlowName.Contains(input.WorkFlowName!))
-          .WhereIf(!string.IsNullOrEmpty(input.ModelType), x => x.ModelType.Contains(input.ModelType!))
-          .WhereIf(!string.IsNullOrEmpty(input.ObjectName), x => x.ObjectName.Contains(input.ObjectName!));
+                .WhereIf(!string.IsNullOrEmpty(input.WorkFlowCode), x => x.WorkFlowCode.Contains(input.WorkFlowCode!))
+                .WhereIf(!string.IsNullOrEmpty(input.WorkFlowName), x => x.WorkFlowName.Contains(input.WorkFlowName!))
+                .WhereIf(!string.IsNullOrEmpty(input.ModelType), x => x.ModelType.Contains(input.ModelType!))
+                .WhereIf(!string.IsNullOrEmpty(input.ObjectName), x => x.ObjectName.Contains(input.ObjectName!));
             if (input.StartCreationTime is not null)
             {
                 query = query.Where(x => x.CreationTime >= input.StartCreationTime);
