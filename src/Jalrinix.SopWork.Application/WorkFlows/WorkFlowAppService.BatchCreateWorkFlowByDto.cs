@@ -46,7 +46,7 @@ namespace Jalrinix.SopWork.WorkFlows
                 foreach (var o in dto.Objects)
                 {
                     var work = new Work(id: GuidGenerator.Create(), tenantId: CurrentTenant.Id, workFlowId: workFlow.Id, workFlowPointId: dto.WorkFlowPointId,
-                        modelCode: patrolModel.ModelCode, bussinessKey: o.ObjectInstanceName, patrolModel.Description, 0, null, 0);
+                        modelCode: patrolModel.ModelCode, businessKey: o.ObjectInstanceName, patrolModel.Description, 0, null, 0);
                     work.SetStatus();
                     work.SetModel(modelType: dto.ModelType, modelId: patrolModel.Id);
                     work.SetObject(objectId: patrolModel.ObjectId, objectName: patrolModel.ObjectName);
@@ -95,8 +95,8 @@ namespace Jalrinix.SopWork.WorkFlows
                     sortNum += 1;
                     var device = await _deviceAppService.GetAsync(o.ObjectInstanceId!.Value);
                     var work = new Work(id: GuidGenerator.Create(), tenantId: CurrentTenant.Id, workFlowId: workFlow.Id, workFlowPointId: dto.WorkFlowPointId,
-                        modelCode: null, bussinessKey: device.Name, null, sortNum, null, 0);
-                    work.SetStatus(category1Id: device.DeviceGroupId, 0);
+                        modelCode: null, businessKey: device.Name, null, sortNum, null, 0);
+                    work.SetStatus(statusGroupId: device.DeviceGroupId, 0);
                     work.SetModel(modelType: dto.ModelType, modelId: null);
                     work.SetObject(null, null);
                     work.SetObjectInstance(objectInstanceId: device.Id, objectInstanceCode: device.Code, objectInstanceName: device.Name);

@@ -65,23 +65,23 @@ public class Work : FullAuditedAggregateRoot<Guid>, IMultiTenant
         SourceType = sourceType;
     }
 
-    public Work(Guid id, Guid? tenantId, Guid workFlowId, Guid? workFlowPointId, string? modelCode, string? bussinessKey,
+    public Work(Guid id, Guid? tenantId, Guid workFlowId, Guid? workFlowPointId, string? modelCode, string? businessKey,
         string? description, int? sort, string? remark, int unlockType = 0) : base(id)
     {
         TenantId = tenantId;
         WorkFlowId = workFlowId;
         WorkFlowPointId = workFlowPointId;
         WorkCode = modelCode;
-        WorkName = bussinessKey;
+        WorkName = businessKey;
         Description = description;
         SortNum = sort;
         Remark = remark;
         UnlockType = unlockType;
     }
 
-    public void SetStatus(Guid? category1Id = null, int? status = null)
+    public void SetStatus(Guid? statusGroupId = null, int? status = null)
     {
-        StatusGroupId = category1Id;
+        StatusGroupId = statusGroupId;
         Status = status;
     }
 
